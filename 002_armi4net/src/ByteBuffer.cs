@@ -8,6 +8,9 @@ namespace armi4net
     ///</summary>
     public class ByteBuffer
     {
+        public const int SIZEOF_BYTE = 1;
+        public const int SIZEOF_INT = 4;
+
         /// <summary>
         /// Invariant kept by the setters: 0 &lt;= position &lt;= limit &lt;= buf.Length. The
         /// array-taking constructors do not check it, so callers must pass consistent values.

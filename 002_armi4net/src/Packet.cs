@@ -64,7 +64,7 @@ namespace
             m_nCurrentByteBuffer = -1;
         }
 
-        public armi4net.internals.ICore Core
+        public armi4net.ICore Core
         {
             get { return m_Core; }
         }

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Reflection;
 using armi4net;
 using armi4net.net;
-using armi4net.packet;
 using Spring.Threading.Locks;
 
 namespace armi4net.Implementation

@@ -4,6 +4,17 @@ namespace armi4net.Implementation
 
     internal class DispatchIds
 	{
+		/// <summary>
+		/// The type byte of a dispatch record; the values are DispatchInfoHack's record ids.
+		/// </summary>
+		public enum OperationType : byte
+		{
+			ERROR = DispatchInfoHack.IdError,
+			INVOKE = DispatchInfoHack.IdInvoke,
+			NOTIFY = DispatchInfoHack.IdNotify,
+			RESPONSE = DispatchInfoHack.IdResult
+		}
+
 		public static class Field
 		{
 			/// <summary>

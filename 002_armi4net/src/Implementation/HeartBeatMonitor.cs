@@ -187,11 +187,11 @@ namespace armi4net.Implementation
             else
             {
                 // The callback's return value decides whether monitoring continues: false marks
-                // the monitor abandoned.
-                bUserFail = callb.heartbeatFail(theObj);
-
+                // the monitor abandoned. The lock is held across both, so a cancel() made once
+                // the failure is reported already sees the monitor abandoned.
                 m_Lock.Lock();
                 try {
+                    bUserFail = callb.heartbeatFail(theObj);
                     m_bAbandoned = !(bUserFail);
                 } finally {
                     m_Lock.Unlock();

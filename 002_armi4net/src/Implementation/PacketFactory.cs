@@ -77,7 +77,7 @@ namespace armi4net.Implementation {
 			  IPacketInserter inserter = packet.PacketInserter;
 
               DispatchInfoHack di = new DispatchInfoHack();
-              di.type = (sbyte)DispatchIds.OperationType.RESPONSE;
+              di.type = (byte)DispatchIds.OperationType.RESPONSE;
               di.result = new DispatchInfoResult();
               di.result.completionHandlerId = responseId;
 
@@ -98,7 +98,7 @@ namespace armi4net.Implementation {
 			  IPacketInserter inserter = packet.PacketInserter;
 
               DispatchInfoHack di = new DispatchInfoHack();
-              di.type = (sbyte)DispatchIds.OperationType.ERROR;
+              di.type = (byte)DispatchIds.OperationType.ERROR;
               di.error = new DispatchInfoError();
               di.error.completionHandlerId = responseId;
               di.error.errorCode = nErrorCode;
@@ -154,7 +154,7 @@ namespace armi4net.Implementation {
 				  int nCompletionHandlerId = storeNewCompletionHandler(completionHandler);
 
                   DispatchInfoHack di = new DispatchInfoHack();
-                  di.type = (sbyte)DispatchIds.OperationType.INVOKE;
+                  di.type = (byte)DispatchIds.OperationType.INVOKE;
                   di.invoke = new DispatchInfoInvoke();
                   di.invoke.objectId = localObjectId;
                   di.invoke.completionHandlerId = nCompletionHandlerId;
@@ -166,7 +166,7 @@ namespace armi4net.Implementation {
 
 			  } else {
                   DispatchInfoHack di = new DispatchInfoHack();
-                  di.type = (sbyte)DispatchIds.OperationType.NOTIFY;
+                  di.type = (byte)DispatchIds.OperationType.NOTIFY;
                   di.notify = new DispatchInfoNotify();
                   di.notify.objectId = localObjectId;
                   di.notify.methodId = methodId;

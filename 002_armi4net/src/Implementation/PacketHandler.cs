@@ -40,13 +40,13 @@ namespace armi4net.Implementation {
                 extractor.leaveScope();
 
                 switch (data.di.type) {
-                case (sbyte)DispatchIds.OperationType.NOTIFY:
-                case (sbyte)DispatchIds.OperationType.INVOKE:
+                case (byte)DispatchIds.OperationType.NOTIFY:
+                case (byte)DispatchIds.OperationType.INVOKE:
                     m_PacketQueueOut.push(data);
                     break;
 
-                case (sbyte)DispatchIds.OperationType.RESPONSE:
-                case (sbyte)DispatchIds.OperationType.ERROR:
+                case (byte)DispatchIds.OperationType.RESPONSE:
+                case (byte)DispatchIds.OperationType.ERROR:
                     // Responses are dispatched directly so a caller blocked in executeCompletion
                     // is woken without waiting behind queued requests.
                     m_DirectDispatch.dispatch(data.packet, data.ctx, data.di);

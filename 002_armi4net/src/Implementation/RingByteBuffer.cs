@@ -54,7 +54,7 @@ namespace armi4net.Implementation {
     /// <param name="rbc"> interface to pass data from io to buffer </param>
     /// <returns> bytes read or 0 if there's no more space left in the buffer
     ///         </returns>
-    internal int readFrom(armi4net.Implementation.IReadDataStream rbc) {
+    internal int readFrom(armi4net.IReadDataStream rbc) {
       // Data from the stream is stored into m_Write, so free space shrinks and readable data
       // grows.
       int bytesRead = rbc.read(m_Write);

@@ -31,7 +31,7 @@ namespace armi4net.binenc
             if (logger.IsDebugEnabled)
                 logger.Debug("createOutPacket");
             return new Packet(theCore, m_AnyIO, m_ByteBufferPool,
-                Packet.PACKET_INSERT);
+                Packet.Sending);
         }
 
         public IPacketReceiver createPacketReceiver(ICore theCore)
@@ -45,7 +45,7 @@ namespace armi4net.binenc
             if (logger.IsDebugEnabled)
                 logger.Debug("storeRecord");
             Packet packet = new Packet(null, m_AnyIO, m_ByteBufferPool,
-                Packet.PACKET_INSERT);
+                Packet.Sending);
             IPacketInserter inserter = (IPacketInserter)packet.PacketInserter;
             record.insertSelf(inserter);
             // The first buffer in the list holds the packet header, so the record bytes are copied
@@ -67,7 +67,7 @@ namespace armi4net.binenc
             // The stored bytes are wrapped directly as the only buffer, with no header in front.
             // The list is cleared before destroy, so the caller's array is not handed back to a
             // pool.
-            Packet packet = new Packet(null, m_AnyIO, null, Packet.PACKET_EXTRACT);
+            Packet packet = new Packet(null, m_AnyIO, null, Packet.Receiving);
             packet.m_ByteBufferList.Add(new ByteBuffer(arrayBytes));
             IPacketExtractor extractor = (IPacketExtractor)packet.PacketExtractor;
             record.extractSelf(extractor);

@@ -37,7 +37,7 @@ namespace armi4net.binenc
             if (firstPacket == null)
             {
                 packet = new Packet(m_Core, m_AnyIO, m_byteBufferPool,
-                    Packet.PACKET_EXTRACT);
+                    Packet.Receiving);
                 firstPacket = packet;
             }
             else if ((packet = (Packet)firstPacket) == null)

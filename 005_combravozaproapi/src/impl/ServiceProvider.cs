@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using armi4net;
 using com.bravoza.pro.api;
-using com.bravoza.pro.api.impl.json;
 using log4net;
 using proarmiapi;
 using proarmiapi.Api;

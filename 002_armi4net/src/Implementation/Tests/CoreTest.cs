@@ -40,7 +40,7 @@ namespace armi4net.Implementation.Tests
 
     #endregion
 
-		[TestFixtureSetUp]
+		[OneTimeSetUp]
 		public void setUpClass()
 		{
       // Touches log4net so its repositories are initialised before any test logs.
@@ -66,7 +66,7 @@ namespace armi4net.Implementation.Tests
       return coreTemp;
     }
 
-		[TestFixtureTearDown]
+		[OneTimeTearDown]
 		public void tearDownClass()
 		{
 		}

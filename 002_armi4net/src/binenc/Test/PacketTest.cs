@@ -111,10 +111,10 @@ namespace armi4net.binenc.Test
             m_AnyIO = 
                 new AnyIO();
             m_outPacket = new Packet(null, m_AnyIO, m_byteBufferPool,
-                Packet.PACKET_INSERT);
+                Packet.Sending);
             m_inPacket =
                 new Packet(null, m_AnyIO, m_byteBufferPool,
-                Packet.PACKET_EXTRACT);
+                Packet.Receiving);
             // Reading the property creates the inserter, which inserts need before the first call.
             _ = m_outPacket.PacketInserter; // trigger creation of PacketInserter
         }
