@@ -5,7 +5,6 @@ using log4net;
 using rapi4net;
 using System.Reflection;
 
-using ErrorOption = rapi4net.RAPI.ErrorOption;
 
 namespace Bravoza.core
 {
@@ -425,7 +424,7 @@ namespace Bravoza.core
 		}
 
 		//-------------------------------------------------------------
-		private bool checkScalarTuple(Tuple tup, bool bGiveLocalError)
+		private bool checkScalarTuple(Bravoza.Tuple tup, bool bGiveLocalError)
 		{
 			if(tup == null)
 			{
@@ -454,7 +453,7 @@ namespace Bravoza.core
 		}
     
 		//-------------------------------------------------------------
-		private void checkScalarTuple(Tuple tup)
+		private void checkScalarTuple(Bravoza.Tuple tup)
 		{
 			checkScalarTuple(tup, true);
 		}
@@ -467,7 +466,7 @@ namespace Bravoza.core
 		}
 
 		//-------------------------------------------------------------
-		private void prepareForRead(Tuple tuple)
+		private void prepareForRead(Bravoza.Tuple tuple)
 		{
 			checkScalarTuple(tuple);
 			prepareForRead();
@@ -491,7 +490,7 @@ namespace Bravoza.core
 			}
 		}
 
-		public override double getDouble(Tuple tuple)
+		public override double getDouble(Bravoza.Tuple tuple)
 		{
 			logger.DebugFormat("{0}: findDouble(Tuple)", m_LogName);
 			try
@@ -523,7 +522,7 @@ namespace Bravoza.core
 			}
         }
 
-		public override int getInt(Tuple tuple)
+		public override int getInt(Bravoza.Tuple tuple)
 		{
 			logger.DebugFormat("{0}: getInt(Tuple)", m_LogName);
 			try
@@ -553,7 +552,7 @@ namespace Bravoza.core
 			}
 		}
 
-		public override IElement getElement(Tuple tuple)
+		public override IElement getElement(Bravoza.Tuple tuple)
 		{
 			logger.DebugFormat("{0}: getElement(Tuple)", m_LogName);
 			try
@@ -583,7 +582,7 @@ namespace Bravoza.core
 			}
 		}
 
-		public override string getString(Tuple tuple)
+		public override string getString(Bravoza.Tuple tuple)
 		{
 			logger.DebugFormat("{0}: getString(Tuple)", m_LogName);
 			try
@@ -681,7 +680,7 @@ namespace Bravoza.core
 		* @param value	the value to set
 		* @see IScalarDataView#setScalarValue(double)
 		*/
-		public override void setValue(Tuple pos, double value)
+		public override void setValue(Bravoza.Tuple pos, double value)
 		{
 			logger.DebugFormat("{0}: setValue[double](Tuple, {1})", m_LogName, value);
 			try
@@ -722,7 +721,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data
 		* @param value	the value to set
 		*/
-		public override void setValue(Tuple pos, int value)
+		public override void setValue(Bravoza.Tuple pos, int value)
 		{
 			logger.DebugFormat("{0}: setValue[string](Tuple, {1})", m_LogName, value);
 			try
@@ -762,7 +761,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data
 		* @param value	the value to set
 		*/
-		public override void setValue(Tuple pos, IElement value)
+		public override void setValue(Bravoza.Tuple pos, IElement value)
 		{
 			logger.DebugFormat("{0}: setValue[string](Tuple, {1})", m_LogName, ((BaseElement)value).ElementNr);
 			try
@@ -802,7 +801,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data
 		* @param value	the value to set
 		*/
-		public override void setValue(Tuple pos, string value)
+		public override void setValue(Bravoza.Tuple pos, string value)
 		{
 			logger.DebugFormat("{0}: setValue[string](Tuple, {1})", m_LogName, value);
 			try
@@ -854,7 +853,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data, typically void (empty tuple)
 		* @param value	value to insert	
 		*/
-		public override void insert(Tuple pos, double value)
+		public override void insert(Bravoza.Tuple pos, double value)
 		{
 			logger.DebugFormat("{0}: insert[double](Tuple, {1})", m_LogName, value);
 			try
@@ -874,7 +873,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data, typically void (empty tuple)
 		* @param value	value to insert	
 		*/
-		public override void insert(Tuple pos, int value, bool insertIntoRange)
+		public override void insert(Bravoza.Tuple pos, int value, bool insertIntoRange)
 		{
 			logger.DebugFormat("{0}: insert[int](Tuple, {1}, ?)", m_LogName, value);
 			try
@@ -891,7 +890,7 @@ namespace Bravoza.core
 			}
 		}
 
-		public override void insert(Tuple pos, int value)
+		public override void insert(Bravoza.Tuple pos, int value)
 		{
 			logger.DebugFormat("{0}: insert[int](Tuple, {1})", m_LogName, value);
 			try
@@ -911,7 +910,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data, typically void (empty tuple)
 		* @param value	value to insert	
 		*/
-		public override void insert(Tuple pos, IElement value)
+		public override void insert(Bravoza.Tuple pos, IElement value)
 		{
 			logger.DebugFormat("{0}: insert[IElement](Tuple, {1})", m_LogName, value);
 			try
@@ -931,7 +930,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data, typically void (empty tuple)
 		* @param value	value to insert	
 		*/
-		public override void insert(Tuple pos, string value, bool insertIntoRange)
+		public override void insert(Bravoza.Tuple pos, string value, bool insertIntoRange)
 		{
 			logger.DebugFormat("{0}: insert[String](Tuple, {1}, ? )", m_LogName, value);
 			try
@@ -951,7 +950,7 @@ namespace Bravoza.core
 		* @param pos	the position in the data, typically void (empty tuple)
 		* @param value	value to insert	
 		*/
-		public override void insert(Tuple pos, string value)
+		public override void insert(Bravoza.Tuple pos, string value)
 		{
 			logger.DebugFormat("{0}: insert[String](Tuple, {1})", m_LogName, value);
 			try

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using rapi4net.RAPI;
 using log4net;
-using rapi4net.RAPI.RSet;
 
 namespace Bravoza.core
 {
@@ -453,7 +452,7 @@ namespace Bravoza.core
         /// sent. Example: with a MaxTransmitSize of 400 and 250 true entries, batches of 101, 101
         /// and 48 are sent and 3 is returned.
         /// </summary>
-        internal int flushInserts(int requestNr, bool clearFirst, DateTime? timeout)
+        internal int flushInserts(int requestNr, bool clearFirst, DateTime? timeout = null)
         {
             if (m_RealInserts.Count == 0)
             {

@@ -1,5 +1,4 @@
 using log4net;
-using rapi4net.RAPI.RSetIterator;
 
 
 namespace Bravoza.core

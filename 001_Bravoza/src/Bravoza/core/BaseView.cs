@@ -171,7 +171,7 @@ namespace Bravoza.core
             return null;
         }
 
-        public virtual double getDouble(Tuple tuple)
+        public virtual double getDouble(Bravoza.Tuple tuple)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -181,7 +181,7 @@ namespace Bravoza.core
             return 0;
         }
 
-        public virtual Int32 getInt(Tuple tuple)
+        public virtual Int32 getInt(Bravoza.Tuple tuple)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -191,7 +191,7 @@ namespace Bravoza.core
             return 0;
         }
 
-        public virtual IElement getElement(Tuple tuple)
+        public virtual IElement getElement(Bravoza.Tuple tuple)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -201,7 +201,7 @@ namespace Bravoza.core
             return null;
         }
 
-        public virtual String getString(Tuple tuple)
+        public virtual String getString(Bravoza.Tuple tuple)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -230,7 +230,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetDouble(valuetype());
         }
 
-        public virtual void setValue(Tuple tup, double val)
+        public virtual void setValue(Bravoza.Tuple tup, double val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -248,7 +248,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetInt(valuetype());
         }
 
-        public virtual void setValue(Tuple tup, Int32 val)
+        public virtual void setValue(Bravoza.Tuple tup, Int32 val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -266,7 +266,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetElement(valuetype());
         }
 
-        public virtual void setValue(Tuple tup, IElement val)
+        public virtual void setValue(Bravoza.Tuple tup, IElement val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -284,7 +284,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetString(valuetype());
         }
 
-        public virtual void setValue(Tuple tup, String val)
+        public virtual void setValue(Bravoza.Tuple tup, String val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -293,7 +293,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetString(valuetype());
         }
 
-        public virtual void insert(Tuple tup, Double val)
+        public virtual void insert(Bravoza.Tuple tup, Double val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -302,7 +302,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetDouble(valuetype());
         }
 
-        public virtual void insert(Tuple tup, Int32 val, bool b)
+        public virtual void insert(Bravoza.Tuple tup, Int32 val, bool b)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -311,7 +311,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetInt(valuetype());
         }
 
-        public virtual void insert(Tuple tup, Int32 val)
+        public virtual void insert(Bravoza.Tuple tup, Int32 val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -320,7 +320,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetInt(valuetype());
         }
 
-        public virtual void insert(Tuple tup, IElement val)
+        public virtual void insert(Bravoza.Tuple tup, IElement val)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -329,7 +329,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetElement(valuetype());
         }
 
-        public virtual void insert(Tuple tup, String val, bool b)
+        public virtual void insert(Bravoza.Tuple tup, String val, bool b)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -340,7 +340,7 @@ namespace Bravoza.core
             m_ErrorHandler.eSetElement(valuetype());
         }
 
-        public virtual void insert(Tuple tup, String val)
+        public virtual void insert(Bravoza.Tuple tup, String val)
         {
             if (tracer.IsDebugEnabled)
             {

@@ -18,7 +18,7 @@ namespace Bravoza.core
         private static new readonly ILog logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private static new readonly ILog tracer = LogManager.GetLogger("trace." + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        public DoubleDataView(IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension)
+        public DoubleDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension)
             : base(wrapped, admin, filter, cb, dimension)
         {
             if (tracer.IsDebugEnabled) tracer.DebugFormat("{0} : ctor", m_LogName);

@@ -14,7 +14,7 @@ namespace Bravoza.core
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly ILog tracer = LogManager.GetLogger("trace." + MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-        internal DoubleScalarDataView(IData wrapped, MultiDimAdmin mda, Filter filter)
+        internal DoubleScalarDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin mda, Filter filter)
             : base(wrapped, mda, filter) {
         }
 

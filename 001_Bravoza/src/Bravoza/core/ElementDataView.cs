@@ -23,7 +23,7 @@ namespace Bravoza.core
         internal BaseSet m_Range;
 
         #region constructor / destructor
-      public ElementDataView(IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension, BaseSet range)
+      public ElementDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension, BaseSet range)
             : base(wrapped, admin, filter, cb, dimension)
         {
             if (tracer.IsDebugEnabled)

@@ -29,7 +29,7 @@ namespace Bravoza.core
         /// </summary>
         internal ConstElement m_ValueWrapper;
 
-        public ElementScalar(IData wrapped, Session session, String name, BaseSet range)
+        public ElementScalar(rapi4net.RAPI.IData wrapped, Session session, String name, BaseSet range)
         :
             base(wrapped, session, name)
         {

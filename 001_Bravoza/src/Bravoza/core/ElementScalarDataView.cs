@@ -27,7 +27,7 @@ namespace Bravoza.core
         /**
          * Constructor using a filter.
          */
-        internal ElementScalarDataView(IData wrapped, MultiDimAdmin mda, Filter filter)
+        internal ElementScalarDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin mda, Filter filter)
         :
             base(wrapped, mda, filter)
         {

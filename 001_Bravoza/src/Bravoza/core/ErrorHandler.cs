@@ -13,9 +13,6 @@ using log4net;
  */
 namespace Bravoza.core
 {
-    // declared for typical safecall method usage
-    internal delegate void safeCaller(ref rapi4net.RAPI.Status status);
-
     /// <summary>
     /// Error collection for one session: server and local messages are gathered under a fair
     /// reentrant lock, and waiting threads are signalled through m_Condition.

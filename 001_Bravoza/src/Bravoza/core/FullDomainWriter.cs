@@ -6,14 +6,13 @@ namespace Bravoza.core
     using log4net;
     using System.Collections.Generic;
     using rapi4net.RAPI;
-    using rapi4net.proxy;
 
     internal abstract class FullDomainWriter
     {
         protected FullDomainWriter()
         {
         }
-        internal void init(string logname, BaseSet[] sets, int amountOfValues, int blocksize, IData wrapped, int requestnr, ErrorHandler errorhandler, MultiDimAdmin admin)
+        internal void init(string logname, BaseSet[] sets, int amountOfValues, int blocksize, rapi4net.RAPI.IData wrapped, int requestnr, ErrorHandler errorhandler, MultiDimAdmin admin)
         {
             m_logName = logname;
             m_Wrapped = wrapped;
@@ -177,7 +176,7 @@ namespace Bravoza.core
         protected int m_EndValueIndex;
         private BaseSetIterator[] iterators;
 
-        protected IData m_Wrapped;
+        protected rapi4net.RAPI.IData m_Wrapped;
         protected int       m_RequestNr;
         protected ErrorHandler  m_ErrorHandlerOfData;
         private int m_AmountOfValues;
@@ -253,7 +252,7 @@ namespace Bravoza.core
                     {
                         // The index is stepped back only to name the offending label in the
                         // message. The throw then abandons the whole write.
-                        m_ErrorHandlerOfData.localError(BravozaMessageCode.AM_InvalidParam, "The label '" +
+                        m_ErrorHandlerOfData.localError(BravozaMessageCode.AM_InvalidUse, "The label '" +
                             m_IntValues[--m_CurrentValueIndex] + "' is not part of the range " + m_Range.Name
                            + ".");
                         throw new InternalException();
@@ -402,7 +401,7 @@ namespace Bravoza.core
                     int elnr = m_Range.getElNrDataLoaded(curValue);
                     if (elnr == -538976289)
                     {
-                        m_ErrorHandlerOfData.localError(BravozaMessageCode.AM_InvalidParam, "The label '" +
+                        m_ErrorHandlerOfData.localError(BravozaMessageCode.AM_InvalidUse, "The label '" +
                             m_StringValues[--m_CurrentValueIndex] + "' is not part of the range " + m_Range.Name
                            + ".");
                         throw new InternalException();

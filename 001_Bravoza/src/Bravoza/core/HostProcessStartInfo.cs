@@ -13,7 +13,7 @@ namespace Bravoza.core
     /// </summary>
     internal class HostProcessStartInfo : IProcessStartInfo
     {
-        internal HostProcessStartInfo(string strBravozaFolder, IConfig config)
+        internal HostProcessStartInfo(string strBravozaFolder, Bravoza.IConfig config)
         {
             if (tracer.IsDebugEnabled)
             {
@@ -102,7 +102,7 @@ namespace Bravoza.core
 
             // PATH is prepended rather than replaced, so the engine's Bin folder is searched
             // before the inherited path.
-            return ((argNo == 0) ? EnvMode.PREPEND : EnvMode.DELETE);
+            return ((argNo == 0) ? EnvMode.Prepend : EnvMode.Set);
         }
 
         public string getEnvVarsVal(int argNo)
@@ -297,7 +297,7 @@ namespace Bravoza.core
 
         private string m_strSearchPathAppend;
 
-        private IConfig m_Config;
+        private Bravoza.IConfig m_Config;
 
         private const string BaseHostExeName = "renrora_a3host";
 

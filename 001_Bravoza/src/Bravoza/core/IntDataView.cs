@@ -12,7 +12,7 @@ namespace Bravoza.core {
         static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         static readonly ILog tracer = LogManager.GetLogger("trace." + MethodBase.GetCurrentMethod().DeclaringType);
 
-        public IntDataView(IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension)
+        public IntDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin, Filter filter, DataCallBack cb, int dimension)
             : base(wrapped, admin, filter, cb, dimension) {
             if (tracer.IsDebugEnabled) {
                 tracer.DebugFormat("{0}: ctor()", m_LogName);
@@ -85,7 +85,7 @@ namespace Bravoza.core {
         /// Converts the caller's tuple into the view's own m_Tuple, then reads through the ITuple
         /// overload.
         /// </summary>
-        public override int getInt(Tuple tuple) {
+        public override int getInt(Bravoza.Tuple tuple) {
             try {
                 setToMyTuple(tuple);
                 return getInt(m_Tuple);
@@ -127,7 +127,7 @@ namespace Bravoza.core {
         /// The read-only check comes before the tuple conversion, so a read-only view fails without
         /// touching m_Tuple.
         /// </summary>
-        public override void insert(Tuple pos, int value) {
+        public override void insert(Bravoza.Tuple pos, int value) {
             if (tracer.IsDebugEnabled) {
                 tracer.DebugFormat("{0}: insert({1})", m_LogName, pos);
             }
@@ -143,7 +143,7 @@ namespace Bravoza.core {
             }
         }
 
-        public override void setValue(Tuple pos, int value) {
+        public override void setValue(Bravoza.Tuple pos, int value) {
             try {
                 setToMyTuple(pos);
                 setValue(m_Tuple, value);

@@ -15,7 +15,7 @@ namespace Bravoza.core
         private static readonly log4net.ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly log4net.ILog tracer = LogManager.GetLogger("trace."+MethodBase.GetCurrentMethod()?.DeclaringType);
 
-        public IntElementDataView(IData wrapped, MultiDimAdmin admin,
+        public IntElementDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin,
                                     Filter filter, DataCallBack cb,
                                     int dimension, BaseSet range)
           : base(wrapped, admin, filter, cb, dimension, range)
@@ -36,7 +36,7 @@ namespace Bravoza.core
         /// label, or isn't a member of the set of elements for this element parameter
         /// or if the admin is readonly, or when(parent) could not be found anymore.
         ///</summary>
-        public override void insert(Tuple pos, int value, bool insertIntoRange)
+        public override void insert(Bravoza.Tuple pos, int value, bool insertIntoRange)
         {
             if(tracer.IsDebugEnabled)
                 tracer.DebugFormat("{0}: insert<int>({1})", m_LogName, pos);
@@ -101,7 +101,7 @@ namespace Bravoza.core
         ///Returns the integer value of a multi dimensional element parameter. This method behaves the same as <code>asInt()</code>.<p>
         ///Throws an InternalException when the number of indices equals 0.
         ///</summary>
-        public override int getInt(Tuple tuple)
+        public override int getInt(Bravoza.Tuple tuple)
         {
             try {
                 setToMyTuple(tuple);
@@ -117,7 +117,7 @@ namespace Bravoza.core
         ///Sets the value of a multi dimensional element parameter for the tuple denoted by the given text.<p>
         ///Throws an InternalException when the text does not correspond with a valid integer label.
         ///</summary>
-        public override void setValue(Tuple pos, int value)
+        public override void setValue(Bravoza.Tuple pos, int value)
         {
             try {
               m_Value.internalSetLabel(value);

@@ -15,7 +15,7 @@ namespace Bravoza.core
     private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private static readonly ILog tracer = LogManager.GetLogger("trace."+MethodBase.GetCurrentMethod()?.DeclaringType);
 
-    public IntElementScalar(IData wrapped, Session session, string name, BaseSet range)
+    public IntElementScalar(rapi4net.RAPI.IData wrapped, Session session, string name, BaseSet range)
       : base(wrapped, session, name, range)
     {
       // One reusable value object, exposed read-only through m_ValueWrapper.

@@ -15,7 +15,7 @@ namespace Bravoza.core
     private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private static readonly ILog tracer = LogManager.GetLogger("trace."+MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-    internal IntElementScalarDataView(IData wrapped, MultiDimAdmin mda, Filter filter)
+    internal IntElementScalarDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin mda, Filter filter)
       : base(wrapped, mda, filter)
     {
       m_ElementValue = new IntElement(m_Range, true);

@@ -16,7 +16,7 @@ namespace Bravoza.core
     private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     private static readonly ILog tracer = LogManager.GetLogger("trace."+MethodBase.GetCurrentMethod()?.DeclaringType);
 
-    public IntScalar(IData wrapped, Session session, string name)
+    public IntScalar(rapi4net.RAPI.IData wrapped, Session session, string name)
       : base(wrapped, session, name)
     {
       if (tracer.IsDebugEnabled)

@@ -27,7 +27,7 @@ namespace Bravoza.core
     /// </summary>
     private bool m_ElementsRetrieved;
 
-    public IntegerSubSet(IData wrappedData, Session session, string szName)
+    public IntegerSubSet(rapi4net.RAPI.IData wrappedData, Session session, string szName)
       : base(wrappedData, session, szName)
     {
       if(tracer.IsDebugEnabled)

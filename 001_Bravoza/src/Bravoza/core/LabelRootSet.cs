@@ -13,7 +13,7 @@ namespace Bravoza.core
   sealed internal class LabelRootSet
     : BaseLabelSet
   {
-    internal LabelRootSet( IData wrappedData, Session session, string szName )
+    internal LabelRootSet( rapi4net.RAPI.IData wrappedData, Session session, string szName )
       : base( wrappedData, session, szName )
     {
       if ( tracer.IsDebugEnabled )

@@ -870,7 +870,7 @@ namespace Bravoza.core
 
 
 
-		internal void increaseActiveFlushCount(DateTime? timeout)
+		internal void increaseActiveFlushCount(DateTime? timeout = null)
 		{
 			
 			m_ErrorHandler.dolock();
@@ -959,7 +959,7 @@ namespace Bravoza.core
 			data.dtor();
 		}
 
-		internal void flushAll(bool refreshlocaldata, int timeout)
+		internal void flushAll(bool refreshlocaldata, int timeout = -1)
 		{
 			if (tracer.IsDebugEnabled)
 			{

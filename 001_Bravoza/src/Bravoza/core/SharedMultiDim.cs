@@ -13,7 +13,7 @@ namespace Bravoza.core
         :
             GeneralDataReciever
     {
-        private IData m_RapiData;
+        private rapi4net.RAPI.IData m_RapiData;
         private static readonly ILog logger
             = LogManager.GetLogger(
                 System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
@@ -137,7 +137,7 @@ namespace Bravoza.core
         /// Closing is deferred while flushes are outstanding: with a zero count the handle closes
         /// at once, otherwise it is kept and closed later by flushComplete or handleTimeOut.
         /// </summary>
-        internal void closeRapiData(IData rapiData)
+        internal void closeRapiData(rapi4net.RAPI.IData rapiData)
         {
             dolock();
             if (m_FlushCount == 0)
@@ -166,7 +166,7 @@ namespace Bravoza.core
                 System.Reflection.MethodInfo
                     .GetCurrentMethod().DeclaringType);
 
-        public StringDataView(IData wrapped, MultiDimAdmin admin,
+        public StringDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin,
                                 Filter filter, DataCallBack cb, int dimension)
             :
                 base(wrapped, admin, filter, cb, dimension)
@@ -295,10 +295,10 @@ namespace Bravoza.core
                 }
                 Valuerecord val = new Valuerecord();
                 m_ErrorHandler.safeCall(
-                    delegate(out Status status)
+                    delegate(ref Status status)
                         {
                             m_Wrapped.find(((Tuple) tuple).getSendTuple(),
-                                           out val, out status);
+                                           ref val, ref status);
                         },
                         "find");
                 return val.sval;
@@ -401,7 +401,7 @@ namespace Bravoza.core
                 System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
 
-        public StringElementDataView(IData wrapped, MultiDimAdmin admin,
+        public StringElementDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin admin,
                                        Filter filter,
                                        DataCallBack cb,
                                        int dimension, BaseSet range)
@@ -600,7 +600,7 @@ namespace Bravoza.core
                 "trace." +
                 System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
-        public StringElementScalar(IData wrapped, Session session,
+        public StringElementScalar(rapi4net.RAPI.IData wrapped, Session session,
                                      string name, BaseSet range)
             :
             base(wrapped, session, name, range)
@@ -688,7 +688,7 @@ namespace Bravoza.core
             System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
         internal StringElementScalarDataView
-            (IData wrapped, MultiDimAdmin mda, Filter filter)
+            (rapi4net.RAPI.IData wrapped, MultiDimAdmin mda, Filter filter)
             : base(wrapped, mda, filter)
         {
             m_ElementValue = new Element(m_Range, true);
@@ -811,7 +811,7 @@ namespace Bravoza.core
             "trace." +
             System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
-        public StringScalar(IData wrapped, Session session, string name)
+        public StringScalar(rapi4net.RAPI.IData wrapped, Session session, string name)
             :
             base(wrapped, session, name)
         {
@@ -930,7 +930,7 @@ namespace Bravoza.core
                 "trace." +
                 System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
 
-        public DoubleScalar(IData wrapped, Session session, string name)
+        public DoubleScalar(rapi4net.RAPI.IData wrapped, Session session, string name)
             :
             base(wrapped, session, name)
         {

@@ -17,7 +17,7 @@ namespace Bravoza.core
 
         #region Constructors
 
-        internal StringScalarDataView(IData wrapped, MultiDimAdmin mda,
+        internal StringScalarDataView(rapi4net.RAPI.IData wrapped, MultiDimAdmin mda,
                                     Filter filter)
             : base(wrapped, mda, filter)
         {

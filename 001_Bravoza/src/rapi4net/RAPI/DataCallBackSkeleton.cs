@@ -18,8 +18,8 @@ namespace rapi4net.RAPI
 		{
 			switch (methodId)
 			{
-				case DataCallBackIds.Method.flushComplete.NotifyId  :	flushCompleteNotify (pe);        break;
-				case DataCallBackIds.Method.onData.NotifyId  :	onDataNotify (pe);        break;
+				case DataCallBackIds.Method.ID.flushComplete  :	flushCompleteNotify (pe);        break;
+				case DataCallBackIds.Method.ID.onData  :	onDataNotify (pe);        break;
 
 				default: throw new Exception ("internal error");
 			};
@@ -35,8 +35,8 @@ namespace rapi4net.RAPI
 			{
 				switch (methodId)
 				{
-					case DataCallBackIds.Method.heartbeat.Id  :	heartbeatInvoke (pe, pi);        break;
-					case DataCallBackIds.Method.getVersion.Id  :	getVersionInvoke (pe, pi);        break;
+					case DataCallBackIds.Method.ID.heartbeat  :	heartbeatInvoke (pe, pi);        break;
+					case DataCallBackIds.Method.ID.getVersion  :	getVersionInvoke (pe, pi);        break;
 
 					default: throw new Exception ("internal error");
 				};

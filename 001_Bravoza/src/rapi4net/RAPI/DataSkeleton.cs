@@ -39,14 +39,14 @@ namespace rapi4net.RAPI
 		{
 			switch (methodId)
 			{
-				case DataIds.Method.getSetData.NotifyId  :	getSetDataNotify (pe);        break;
-				case DataIds.Method.flushDoubles.NotifyId  :	flushDoublesNotify (pe);        break;
-				case DataIds.Method.flushInts.NotifyId  :	flushIntsNotify (pe);        break;
-				case DataIds.Method.flushBools.NotifyId  :	flushBoolsNotify (pe);        break;
-				case DataIds.Method.flushStrings.NotifyId  :	flushStringsNotify (pe);        break;
-				case DataIds.Method.flushInserts.NotifyId  :	flushInsertsNotify (pe);        break;
-				case DataIds.Method.flushDeletes.NotifyId  :	flushDeletesNotify (pe);        break;
-				case DataIds.Method.close.NotifyId  :	closeNotify (pe);        break;
+				case DataIds.Method.ID.getSetData  :	getSetDataNotify (pe);        break;
+				case DataIds.Method.ID.flushDoubles  :	flushDoublesNotify (pe);        break;
+				case DataIds.Method.ID.flushInts  :	flushIntsNotify (pe);        break;
+				case DataIds.Method.ID.flushBools  :	flushBoolsNotify (pe);        break;
+				case DataIds.Method.ID.flushStrings  :	flushStringsNotify (pe);        break;
+				case DataIds.Method.ID.flushInserts  :	flushInsertsNotify (pe);        break;
+				case DataIds.Method.ID.flushDeletes  :	flushDeletesNotify (pe);        break;
+				case DataIds.Method.ID.close  :	closeNotify (pe);        break;
 
 				default: throw new Exception ("internal error");
 			};
@@ -62,19 +62,19 @@ namespace rapi4net.RAPI
 			{
 				switch (methodId)
 				{
-					case DataIds.Method.heartbeat.Id  :	heartbeatInvoke (pe, pi);        break;
-					case DataIds.Method.getVersion.Id  :	getVersionInvoke (pe, pi);        break;
-					case DataIds.Method.initData.Id  :	initDataInvoke (pe, pi);        break;
-					case DataIds.Method.initSetData.Id  :	initSetDataInvoke (pe, pi);        break;
-					case DataIds.Method.initScalar.Id  :	initScalarInvoke (pe, pi);        break;
-					case DataIds.Method.openIterator.Id  :	openIteratorInvoke (pe, pi);        break;
-					case DataIds.Method.openFilteredIterator.Id  :	openFilteredIteratorInvoke (pe, pi);        break;
-					case DataIds.Method.getCardinality.Id  :	getCardinalityInvoke (pe, pi);        break;
-					case DataIds.Method.empty.Id  :	emptyInvoke (pe, pi);        break;
-					case DataIds.Method.getRange.Id  :	getRangeInvoke (pe, pi);        break;
-					case DataIds.Method.find.Id  :	findInvoke (pe, pi);        break;
-					case DataIds.Method.setScalarValue.Id  :	setScalarValueInvoke (pe, pi);        break;
-					case DataIds.Method.openDataView.Id  :	openDataViewInvoke (pe, pi);        break;
+					case DataIds.Method.ID.heartbeat  :	heartbeatInvoke (pe, pi);        break;
+					case DataIds.Method.ID.getVersion  :	getVersionInvoke (pe, pi);        break;
+					case DataIds.Method.ID.initData  :	initDataInvoke (pe, pi);        break;
+					case DataIds.Method.ID.initSetData  :	initSetDataInvoke (pe, pi);        break;
+					case DataIds.Method.ID.initScalar  :	initScalarInvoke (pe, pi);        break;
+					case DataIds.Method.ID.openIterator  :	openIteratorInvoke (pe, pi);        break;
+					case DataIds.Method.ID.openFilteredIterator  :	openFilteredIteratorInvoke (pe, pi);        break;
+					case DataIds.Method.ID.getCardinality  :	getCardinalityInvoke (pe, pi);        break;
+					case DataIds.Method.ID.empty  :	emptyInvoke (pe, pi);        break;
+					case DataIds.Method.ID.getRange  :	getRangeInvoke (pe, pi);        break;
+					case DataIds.Method.ID.find  :	findInvoke (pe, pi);        break;
+					case DataIds.Method.ID.setScalarValue  :	setScalarValueInvoke (pe, pi);        break;
+					case DataIds.Method.ID.openDataView  :	openDataViewInvoke (pe, pi);        break;
 
 					default: throw new Exception ("internal error");
 				};

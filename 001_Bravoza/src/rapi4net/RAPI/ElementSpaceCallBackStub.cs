@@ -18,7 +18,7 @@ public void heartbeat()
 heartbeat_Result pCompHandler = new heartbeat_Result();
 
 // The completion handler is passed so that the reply is read back before this method returns.
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.heartbeat.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.ID.heartbeat,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceCallBackIds.Method.heartbeat.InArg.Names);
 pi.leaveScope();
@@ -32,7 +32,7 @@ public string getVersion()
 {
 getVersion_Result pCompHandler = new getVersion_Result();
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.getVersion.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.ID.getVersion,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceCallBackIds.Method.getVersion.InArg.Names);
 pi.leaveScope();
@@ -52,16 +52,16 @@ public void onElementNames(int requestNr, int totalLength, int offset, string[] 
 {
 try {
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.onElementNames.OrdinalID,null);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.ID.onElementNames,null);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceCallBackIds.Method.onElementNames.InArg.Names);
-pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.Ids.REQUESTNR,requestNr);
-pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.Ids.TOTALLENGTH,totalLength);
-pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.Ids.OFFSET,offset);
+pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.ID.requestNr,requestNr);
+pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.ID.totalLength,totalLength);
+pi.insertInt(ElementSpaceCallBackIds.Method.onElementNames.InArg.ID.offset,offset);
 // Arguments are inserted inside the method's input scope, each under its own id; the scope must be
 // left before execute.
-pi.insertStringSequence(ElementSpaceCallBackIds.Method.onElementNames.InArg.Ids.NAMES,names);
-pi.insertRecord(ElementSpaceCallBackIds.Method.onElementNames.InArg.Ids.STATUS,status);
+pi.insertStringSequence(ElementSpaceCallBackIds.Method.onElementNames.InArg.ID.names,names);
+pi.insertRecord(ElementSpaceCallBackIds.Method.onElementNames.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -74,12 +74,12 @@ public void newElementNumbers(int requestNr, int[] nrs, Status status)
 {
 try {
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.newElementNumbers.OrdinalID,null);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceCallBackIds.Method.ID.newElementNumbers,null);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.Names);
-pi.insertInt(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.Ids.REQUESTNR,requestNr);
-pi.insertIntSequence(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.Ids.NRS,nrs);
-pi.insertRecord(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.Ids.STATUS,status);
+pi.insertInt(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.ID.requestNr,requestNr);
+pi.insertIntSequence(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.ID.nrs,nrs);
+pi.insertRecord(ElementSpaceCallBackIds.Method.newElementNumbers.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -153,7 +153,7 @@ public string returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(ElementSpaceCallBackIds.Method.getVersion.OutArg.Names);
-pe.extractString(ElementSpaceCallBackIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(ElementSpaceCallBackIds.Method.getVersion.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }

@@ -16,7 +16,7 @@ public void heartbeat()
 {
 heartbeat_Result pCompHandler = new heartbeat_Result();
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.heartbeat.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.ID.heartbeat,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceIds.Method.heartbeat.InArg.Names);
 pi.leaveScope();
@@ -30,7 +30,7 @@ public string getVersion()
 {
 getVersion_Result pCompHandler = new getVersion_Result();
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.getVersion.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.ID.getVersion,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceIds.Method.getVersion.InArg.Names);
 pi.leaveScope();
@@ -50,10 +50,10 @@ public void getLabels(int requestNr)
 {
 try {
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.getLabels.OrdinalID,null);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.ID.getLabels,null);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceIds.Method.getLabels.InArg.Names);
-pi.insertInt(ElementSpaceIds.Method.getLabels.InArg.Ids.REQUESTNR,requestNr);
+pi.insertInt(ElementSpaceIds.Method.getLabels.InArg.ID.requestNr,requestNr);
 pi.leaveScope();
 
 request.execute();
@@ -69,11 +69,11 @@ public void sendNewLabels(int requestNr, string[] labels)
 {
 try {
 
-IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.sendNewLabels.OrdinalID,null);
+IRemoteRequest request = remoteObject.createRequest(ElementSpaceIds.Method.ID.sendNewLabels,null);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ElementSpaceIds.Method.sendNewLabels.InArg.Names);
-pi.insertInt(ElementSpaceIds.Method.sendNewLabels.InArg.Ids.REQUESTNR,requestNr);
-pi.insertStringSequence(ElementSpaceIds.Method.sendNewLabels.InArg.Ids.LABELS,labels);
+pi.insertInt(ElementSpaceIds.Method.sendNewLabels.InArg.ID.requestNr,requestNr);
+pi.insertStringSequence(ElementSpaceIds.Method.sendNewLabels.InArg.ID.labels,labels);
 pi.leaveScope();
 
 request.execute();
@@ -142,7 +142,7 @@ public string returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(ElementSpaceIds.Method.getVersion.OutArg.Names);
-pe.extractString(ElementSpaceIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(ElementSpaceIds.Method.getVersion.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }

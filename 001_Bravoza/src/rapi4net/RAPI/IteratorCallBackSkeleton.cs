@@ -25,16 +25,16 @@ public void notifyPacket(int methodId, IPacketExtractor pe)
 {
 switch (methodId)
 {
-case IteratorCallBackIds.Method.onDoubleData.OrdinalID:
+case IteratorCallBackIds.Method.ID.onDoubleData:
 onDoubleDataNotify(pe);
 break;
-case IteratorCallBackIds.Method.onIntData.OrdinalID:
+case IteratorCallBackIds.Method.ID.onIntData:
 onIntDataNotify(pe);
 break;
-case IteratorCallBackIds.Method.onBoolData.OrdinalID:
+case IteratorCallBackIds.Method.ID.onBoolData:
 onBoolDataNotify(pe);
 break;
-case IteratorCallBackIds.Method.onStringData.OrdinalID:
+case IteratorCallBackIds.Method.ID.onStringData:
 onStringDataNotify(pe);
 break;
 default:
@@ -52,10 +52,10 @@ public void invokePacket(int methodId,IPacketExtractor pe,IPacketInserter pi)
 try {
 switch (methodId)
 {
-case IteratorCallBackIds.Method.heartbeat.OrdinalID:
+case IteratorCallBackIds.Method.ID.heartbeat:
 heartbeatInvoke(pe,pi);
 break;
-case IteratorCallBackIds.Method.getVersion.OrdinalID:
+case IteratorCallBackIds.Method.ID.getVersion:
 getVersionInvoke(pe,pi);
 break;
 default:
@@ -92,7 +92,7 @@ pe.leaveScope();
 string returnValue = getVersion();
 
 pi.enterScope(IteratorCallBackIds.Method.getVersion.OutArg.Names);
-pi.insertString(IteratorCallBackIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,returnValue);
+pi.insertString(IteratorCallBackIds.Method.getVersion.OutArg.ID.returnValue,returnValue);
 pi.leaveScope();
 }
 
@@ -112,13 +112,13 @@ double[] values=new double[0];
 Status status=new Status();
 
 pe.enterScope(IteratorCallBackIds.Method.onDoubleData.InArg.Names);
-pe.extractInt(IteratorCallBackIds.Method.onDoubleData.InArg.Ids.REQUESTNR,ref requestNr);
-pe.extractInt(IteratorCallBackIds.Method.onDoubleData.InArg.Ids.SEQNR,ref seqNr);
+pe.extractInt(IteratorCallBackIds.Method.onDoubleData.InArg.ID.requestNr,ref requestNr);
+pe.extractInt(IteratorCallBackIds.Method.onDoubleData.InArg.ID.seqNr,ref seqNr);
 // The tuples and values arrays are expected to pair up by index, but their lengths are not checked
 // here.
-pe.extractIntSequence(IteratorCallBackIds.Method.onDoubleData.InArg.Ids.TUPLES,ref tuples);
-pe.extractDoubleSequence(IteratorCallBackIds.Method.onDoubleData.InArg.Ids.VALUES,ref values);
-pe.extractRecord<Status>(IteratorCallBackIds.Method.onDoubleData.InArg.Ids.STATUS,ref status);
+pe.extractIntSequence(IteratorCallBackIds.Method.onDoubleData.InArg.ID.tuples,ref tuples);
+pe.extractDoubleSequence(IteratorCallBackIds.Method.onDoubleData.InArg.ID.values,ref values);
+pe.extractRecord<Status>(IteratorCallBackIds.Method.onDoubleData.InArg.ID.status,ref status);
 pe.leaveScope();
 
 onDoubleData(requestNr, seqNr, tuples, values, status);
@@ -135,11 +135,11 @@ int[] values=new int[0];
 Status status=new Status();
 
 pe.enterScope(IteratorCallBackIds.Method.onIntData.InArg.Names);
-pe.extractInt(IteratorCallBackIds.Method.onIntData.InArg.Ids.REQUESTNR,ref requestNr);
-pe.extractInt(IteratorCallBackIds.Method.onIntData.InArg.Ids.SEQNR,ref seqNr);
-pe.extractIntSequence(IteratorCallBackIds.Method.onIntData.InArg.Ids.TUPLES,ref tuples);
-pe.extractIntSequence(IteratorCallBackIds.Method.onIntData.InArg.Ids.VALUES,ref values);
-pe.extractRecord<Status>(IteratorCallBackIds.Method.onIntData.InArg.Ids.STATUS,ref status);
+pe.extractInt(IteratorCallBackIds.Method.onIntData.InArg.ID.requestNr,ref requestNr);
+pe.extractInt(IteratorCallBackIds.Method.onIntData.InArg.ID.seqNr,ref seqNr);
+pe.extractIntSequence(IteratorCallBackIds.Method.onIntData.InArg.ID.tuples,ref tuples);
+pe.extractIntSequence(IteratorCallBackIds.Method.onIntData.InArg.ID.values,ref values);
+pe.extractRecord<Status>(IteratorCallBackIds.Method.onIntData.InArg.ID.status,ref status);
 pe.leaveScope();
 
 onIntData(requestNr, seqNr, tuples, values, status);
@@ -156,11 +156,11 @@ bool[] values=new bool[0];
 Status status=new Status();
 
 pe.enterScope(IteratorCallBackIds.Method.onBoolData.InArg.Names);
-pe.extractInt(IteratorCallBackIds.Method.onBoolData.InArg.Ids.REQUESTNR,ref requestNr);
-pe.extractInt(IteratorCallBackIds.Method.onBoolData.InArg.Ids.SEQNR,ref seqNr);
-pe.extractIntSequence(IteratorCallBackIds.Method.onBoolData.InArg.Ids.TUPLES,ref tuples);
-pe.extractBoolSequence(IteratorCallBackIds.Method.onBoolData.InArg.Ids.VALUES,ref values);
-pe.extractRecord<Status>(IteratorCallBackIds.Method.onBoolData.InArg.Ids.STATUS,ref status);
+pe.extractInt(IteratorCallBackIds.Method.onBoolData.InArg.ID.requestNr,ref requestNr);
+pe.extractInt(IteratorCallBackIds.Method.onBoolData.InArg.ID.seqNr,ref seqNr);
+pe.extractIntSequence(IteratorCallBackIds.Method.onBoolData.InArg.ID.tuples,ref tuples);
+pe.extractBoolSequence(IteratorCallBackIds.Method.onBoolData.InArg.ID.values,ref values);
+pe.extractRecord<Status>(IteratorCallBackIds.Method.onBoolData.InArg.ID.status,ref status);
 pe.leaveScope();
 
 onBoolData(requestNr, seqNr, tuples, values, status);
@@ -177,11 +177,11 @@ string[] values=new string[0];
 Status status=new Status();
 
 pe.enterScope(IteratorCallBackIds.Method.onStringData.InArg.Names);
-pe.extractInt(IteratorCallBackIds.Method.onStringData.InArg.Ids.REQUESTNR,ref requestNr);
-pe.extractInt(IteratorCallBackIds.Method.onStringData.InArg.Ids.SEQNR,ref seqNr);
-pe.extractIntSequence(IteratorCallBackIds.Method.onStringData.InArg.Ids.TUPLES,ref tuples);
-pe.extractStringSequence(IteratorCallBackIds.Method.onStringData.InArg.Ids.VALUES,ref values);
-pe.extractRecord<Status>(IteratorCallBackIds.Method.onStringData.InArg.Ids.STATUS,ref status);
+pe.extractInt(IteratorCallBackIds.Method.onStringData.InArg.ID.requestNr,ref requestNr);
+pe.extractInt(IteratorCallBackIds.Method.onStringData.InArg.ID.seqNr,ref seqNr);
+pe.extractIntSequence(IteratorCallBackIds.Method.onStringData.InArg.ID.tuples,ref tuples);
+pe.extractStringSequence(IteratorCallBackIds.Method.onStringData.InArg.ID.values,ref values);
+pe.extractRecord<Status>(IteratorCallBackIds.Method.onStringData.InArg.ID.status,ref status);
 pe.leaveScope();
 
 onStringData(requestNr, seqNr, tuples, values, status);

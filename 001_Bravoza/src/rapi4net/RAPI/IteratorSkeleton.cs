@@ -23,9 +23,9 @@ namespace rapi4net.RAPI
 		{
 			switch (methodId)
 			{
-				case IteratorIds.Method.requestNextBlock.NotifyId  :	requestNextBlockNotify (pe);        break;
-				case IteratorIds.Method.requestSearchBlocks.NotifyId  :	requestSearchBlocksNotify (pe);        break;
-				case IteratorIds.Method.close.NotifyId  :	closeNotify (pe);        break;
+				case IteratorIds.Method.ID.requestNextBlock  :	requestNextBlockNotify (pe);        break;
+				case IteratorIds.Method.ID.requestSearchBlocks  :	requestSearchBlocksNotify (pe);        break;
+				case IteratorIds.Method.ID.close  :	closeNotify (pe);        break;
 
 				default: throw new Exception ("internal error");
 			};
@@ -41,9 +41,9 @@ namespace rapi4net.RAPI
 			{
 				switch (methodId)
 				{
-					case IteratorIds.Method.heartbeat.Id  :	heartbeatInvoke (pe, pi);        break;
-					case IteratorIds.Method.getVersion.Id  :	getVersionInvoke (pe, pi);        break;
-					case IteratorIds.Method.reset.Id  :	resetInvoke (pe, pi);        break;
+					case IteratorIds.Method.ID.heartbeat  :	heartbeatInvoke (pe, pi);        break;
+					case IteratorIds.Method.ID.getVersion  :	getVersionInvoke (pe, pi);        break;
+					case IteratorIds.Method.ID.reset  :	resetInvoke (pe, pi);        break;
 
 					default: throw new Exception ("internal error");
 				};

@@ -22,8 +22,8 @@ namespace rapi4net.RAPI
 		{
 			switch (methodId)
 			{
-				case ProcedureCallBackIds.Method.onProcedureFinished.NotifyId  :	onProcedureFinishedNotify (pe);        break;
-				case ProcedureCallBackIds.Method.onProcedureCancelled.NotifyId  :	onProcedureCancelledNotify (pe);        break;
+				case ProcedureCallBackIds.Method.ID.onProcedureFinished  :	onProcedureFinishedNotify (pe);        break;
+				case ProcedureCallBackIds.Method.ID.onProcedureCancelled  :	onProcedureCancelledNotify (pe);        break;
 
 				default: throw new Exception ("internal error");
 			};
@@ -38,8 +38,8 @@ namespace rapi4net.RAPI
 			{
 				switch (methodId)
 				{
-					case ProcedureCallBackIds.Method.heartbeat.Id  :	heartbeatInvoke (pe, pi);        break;
-					case ProcedureCallBackIds.Method.getVersion.Id  :	getVersionInvoke (pe, pi);        break;
+					case ProcedureCallBackIds.Method.ID.heartbeat  :	heartbeatInvoke (pe, pi);        break;
+					case ProcedureCallBackIds.Method.ID.getVersion  :	getVersionInvoke (pe, pi);        break;
 
 					default: throw new Exception ("internal error");
 				};

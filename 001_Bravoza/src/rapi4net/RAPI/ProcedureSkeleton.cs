@@ -173,7 +173,7 @@ abstract class ProcedureSkeleton : ISkeletonObject, IProcedure {
     pe.extractInt(ProcedureIds.Method.getArgument.InArg.ID.index, ref index);
     pe.extractInt(ProcedureIds.Method.getArgument.OutArg.ID.type, ref type);
     pe.extractString(ProcedureIds.Method.getArgument.OutArg.ID.name, ref name);
-    pe.extractRecord<Status>(ProcedureIds.Method.getArgument.OutArg.ID._status, ref status);
+    pe.extractRecord<Status>(ProcedureIds.Method.getArgument.OutArg.ID.status, ref status);
     pe.leaveScope();
 
     IData __result__;
@@ -183,7 +183,7 @@ abstract class ProcedureSkeleton : ISkeletonObject, IProcedure {
     // The ref outputs are inserted first and the returned IData object last.
     pi.insertInt(ProcedureIds.Method.getArgument.OutArg.ID.type, type);
     pi.insertString(ProcedureIds.Method.getArgument.OutArg.ID.name, name);
-    pi.insertRecord(ProcedureIds.Method.getArgument.OutArg.ID._status, status);
+    pi.insertRecord(ProcedureIds.Method.getArgument.OutArg.ID.status, status);
     pi.insertObject<IData>(ProcedureIds.Method.getArgument.OutArg.ID.returnValue, __result__);
     pi.leaveScope();
   }

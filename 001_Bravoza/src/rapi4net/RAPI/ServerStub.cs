@@ -16,7 +16,7 @@ public void heartbeat()
 {
 heartbeat_Result pCompHandler = new heartbeat_Result();
 
-IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.heartbeat.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.ID.heartbeat,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ServerIds.Method.heartbeat.InArg.Names);
 pi.leaveScope();
@@ -30,7 +30,7 @@ public string getVersion()
 {
 getVersion_Result pCompHandler = new getVersion_Result();
 
-IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.getVersion.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.ID.getVersion,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ServerIds.Method.getVersion.InArg.Names);
 pi.leaveScope();
@@ -50,13 +50,13 @@ public ISession createSession(string apiVersion, ISessionCallback callback, ref 
 {
 createSession_Result pCompHandler = new createSession_Result();pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.createSession.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(ServerIds.Method.ID.createSession,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ServerIds.Method.createSession.InArg.Names);
-pi.insertString(ServerIds.Method.createSession.InArg.Ids.APIVERSION,apiVersion);
-pi.insertObject<ISessionCallback>(ServerIds.Method.createSession.InArg.Ids.CALLBACK,callback);
+pi.insertString(ServerIds.Method.createSession.InArg.ID.apiVersion,apiVersion);
+pi.insertObject<ISessionCallback>(ServerIds.Method.createSession.InArg.ID.callback,callback);
 // As in the session calls, the status is inserted under the OutArg id.
-pi.insertRecord(ServerIds.Method.createSession.OutArg.Ids.STATUS,status);
+pi.insertRecord(ServerIds.Method.createSession.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -128,7 +128,7 @@ public string returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(ServerIds.Method.getVersion.OutArg.Names);
-pe.extractString(ServerIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(ServerIds.Method.getVersion.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }
@@ -145,8 +145,8 @@ public ISession returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(ServerIds.Method.createSession.OutArg.Names);
-pe.extractRecord<Status>(ServerIds.Method.createSession.OutArg.Ids.STATUS,ref status);
-pe.extractObject<ISession>(ServerIds.Method.createSession.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractRecord<Status>(ServerIds.Method.createSession.OutArg.ID.status,ref status);
+pe.extractObject<ISession>(ServerIds.Method.createSession.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }

@@ -16,7 +16,7 @@ public void heartbeat()
 {
 heartbeat_Result pCompHandler = new heartbeat_Result();
 
-IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.heartbeat.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.ID.heartbeat,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionCallbackIds.Method.heartbeat.InArg.Names);
 pi.leaveScope();
@@ -30,7 +30,7 @@ public string getVersion()
 {
 getVersion_Result pCompHandler = new getVersion_Result();
 
-IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.getVersion.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.ID.getVersion,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionCallbackIds.Method.getVersion.InArg.Names);
 pi.leaveScope();
@@ -50,10 +50,10 @@ public void onStatusMessage(Status status)
 {
 try {
 
-IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.onStatusMessage.OrdinalID,null);
+IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.ID.onStatusMessage,null);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionCallbackIds.Method.onStatusMessage.InArg.Names);
-pi.insertRecord(SessionCallbackIds.Method.onStatusMessage.InArg.Ids.STATUS,status);
+pi.insertRecord(SessionCallbackIds.Method.onStatusMessage.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -70,7 +70,7 @@ public void serverShutdown()
 {
 serverShutdown_Result pCompHandler = new serverShutdown_Result();
 
-IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.serverShutdown.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionCallbackIds.Method.ID.serverShutdown,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionCallbackIds.Method.serverShutdown.InArg.Names);
 pi.leaveScope();
@@ -139,7 +139,7 @@ public string returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionCallbackIds.Method.getVersion.OutArg.Names);
-pe.extractString(SessionCallbackIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(SessionCallbackIds.Method.getVersion.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }

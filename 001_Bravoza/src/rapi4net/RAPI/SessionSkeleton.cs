@@ -172,7 +172,7 @@ abstract class SessionSkeleton : ISkeletonObject, ISession {
     pi.insertString(SessionIds.Method.getData.OutArg.ID.Name, Name);
     pi.insertInt(SessionIds.Method.getData.OutArg.ID.type, type);
     // The status is written before the IData return object, and that order matters to the reader.
-    pi.insertRecord(SessionIds.Method.getData.OutArg.ID._status, status);
+    pi.insertRecord(SessionIds.Method.getData.OutArg.ID.status, status);
     pi.insertObject<IData>(SessionIds.Method.getData.OutArg.ID.returnValue, __result__);
     pi.leaveScope();
   }
@@ -194,7 +194,7 @@ abstract class SessionSkeleton : ISkeletonObject, ISession {
 
     pi.enterScope(SessionIds.Method.getProcedure.OutArg.Names);
     pi.insertString(SessionIds.Method.getProcedure.OutArg.ID.Name, Name);
-    pi.insertRecord(SessionIds.Method.getProcedure.OutArg.ID._status, status);
+    pi.insertRecord(SessionIds.Method.getProcedure.OutArg.ID.status, status);
     pi.insertObject<IProcedure>(SessionIds.Method.getProcedure.OutArg.ID.returnValue, __result__);
     pi.leaveScope();
   }

@@ -18,7 +18,7 @@ public void heartbeat()
 {
 heartbeat_Result pCompHandler = new heartbeat_Result();
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.heartbeat.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.heartbeat,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.heartbeat.InArg.Names);
 pi.leaveScope();
@@ -32,7 +32,7 @@ public string getVersion()
 {
 getVersion_Result pCompHandler = new getVersion_Result();
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.getVersion.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.getVersion,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.getVersion.InArg.Names);
 pi.leaveScope();
@@ -50,14 +50,14 @@ public void openProject(string projectName, SessionOptions options, ref Status s
 // carries none.
 openProject_Result pCompHandler = new openProject_Result();pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.openProject.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.openProject,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.openProject.InArg.Names);
-pi.insertString(SessionIds.Method.openProject.InArg.Ids.PROJECTNAME,projectName);
-pi.insertRecord(SessionIds.Method.openProject.InArg.Ids.OPTIONS,options);
+pi.insertString(SessionIds.Method.openProject.InArg.ID.projectName,projectName);
+pi.insertRecord(SessionIds.Method.openProject.InArg.ID.options,options);
 // The status goes out under the OutArg id, not an InArg id as in getData; the two scopes must stay
 // in step with what the server expects.
-pi.insertRecord(SessionIds.Method.openProject.OutArg.Ids.STATUS,status);
+pi.insertRecord(SessionIds.Method.openProject.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -73,12 +73,12 @@ public IData getData(ref string Name, ref int type, ref Status status)
 // caller's values unchanged.
 getData_Result pCompHandler = new getData_Result();pCompHandler.Name=Name;pCompHandler.type=type;pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.getData.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.getData,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.getData.InArg.Names);
-pi.insertString(SessionIds.Method.getData.InArg.Ids.NAME,Name);
-pi.insertInt(SessionIds.Method.getData.InArg.Ids.TYPE,type);
-pi.insertRecord(SessionIds.Method.getData.InArg.Ids.STATUS,status);
+pi.insertString(SessionIds.Method.getData.InArg.ID.Name,Name);
+pi.insertInt(SessionIds.Method.getData.InArg.ID.type,type);
+pi.insertRecord(SessionIds.Method.getData.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -97,11 +97,11 @@ public IProcedure getProcedure(ref string Name, ref Status status)
 {
 getProcedure_Result pCompHandler = new getProcedure_Result();pCompHandler.Name=Name;pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.getProcedure.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.getProcedure,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.getProcedure.InArg.Names);
-pi.insertString(SessionIds.Method.getProcedure.InArg.Ids.NAME,Name);
-pi.insertRecord(SessionIds.Method.getProcedure.InArg.Ids.STATUS,status);
+pi.insertString(SessionIds.Method.getProcedure.InArg.ID.Name,Name);
+pi.insertRecord(SessionIds.Method.getProcedure.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -117,14 +117,14 @@ public IElementSpace getElementSpace(string elementSpaceName, IElementSpaceCallB
 {
 getElementSpace_Result pCompHandler = new getElementSpace_Result();pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.getElementSpace.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.getElementSpace,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.getElementSpace.InArg.Names);
-pi.insertString(SessionIds.Method.getElementSpace.InArg.Ids.ELEMENTSPACENAME,elementSpaceName);
+pi.insertString(SessionIds.Method.getElementSpace.InArg.ID.elementSpaceName,elementSpaceName);
 // The callback object is sent by reference, so the server can call back into it later; it has to
 // stay registered for as long as the element space is in use.
-pi.insertObject<IElementSpaceCallBack>(SessionIds.Method.getElementSpace.InArg.Ids.ESCALLBACK,esCallBack);
-pi.insertRecord(SessionIds.Method.getElementSpace.OutArg.Ids.STATUS,status);
+pi.insertObject<IElementSpaceCallBack>(SessionIds.Method.getElementSpace.InArg.ID.esCallBack,esCallBack);
+pi.insertRecord(SessionIds.Method.getElementSpace.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -143,14 +143,14 @@ public void getChanged(ref System.Collections.Generic.IList<DataChange> ChangedD
 {
 getChanged_Result pCompHandler = new getChanged_Result();pCompHandler.ChangedData=ChangedData;pCompHandler.ChangedElementSpaces=ChangedElementSpaces;pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.getChanged.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.getChanged,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.getChanged.InArg.Names);
 // Sequences are inserted in the same order the reply extracts them: data, then element spaces,
 // then status.
-pi.insertRecordSequence<DataChange>(SessionIds.Method.getChanged.InArg.Ids.CHANGEDDATA,ChangedData);
-pi.insertStringSequence(SessionIds.Method.getChanged.InArg.Ids.CHANGEDELEMENTSPACES,ChangedElementSpaces);
-pi.insertRecord(SessionIds.Method.getChanged.OutArg.Ids.STATUS,status);
+pi.insertRecordSequence<DataChange>(SessionIds.Method.getChanged.InArg.ID.ChangedData,ChangedData);
+pi.insertStringSequence(SessionIds.Method.getChanged.InArg.ID.ChangedElementSpaces,ChangedElementSpaces);
+pi.insertRecord(SessionIds.Method.getChanged.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -166,10 +166,10 @@ public void closeAllData(ref Status status)
 {
 closeAllData_Result pCompHandler = new closeAllData_Result();pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.closeAllData.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.closeAllData,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.closeAllData.InArg.Names);
-pi.insertRecord(SessionIds.Method.closeAllData.OutArg.Ids.STATUS,status);
+pi.insertRecord(SessionIds.Method.closeAllData.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -187,10 +187,10 @@ public void close(ref Status status)
 {
 close_Result pCompHandler = new close_Result();pCompHandler.status = status;
 
-IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.close.OrdinalID,pCompHandler);
+IRemoteRequest request = remoteObject.createRequest(SessionIds.Method.ID.close,pCompHandler);
 IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.close.InArg.Names);
-pi.insertRecord(SessionIds.Method.close.OutArg.Ids.STATUS,status);
+pi.insertRecord(SessionIds.Method.close.OutArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -259,7 +259,7 @@ public string returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.getVersion.OutArg.Names);
-pe.extractString(SessionIds.Method.getVersion.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(SessionIds.Method.getVersion.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }
@@ -276,7 +276,7 @@ public Status status;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.openProject.OutArg.Names);
-pe.extractRecord<Status>(SessionIds.Method.openProject.OutArg.Ids.STATUS,ref status);
+pe.extractRecord<Status>(SessionIds.Method.openProject.OutArg.ID.status,ref status);
 pe.leaveScope();
 }
 }
@@ -296,10 +296,10 @@ public IData returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.getData.OutArg.Names);
-pe.extractString(SessionIds.Method.getData.OutArg.Ids.NAME,ref Name);
-pe.extractInt(SessionIds.Method.getData.OutArg.Ids.TYPE,ref type);
-pe.extractRecord<Status>(SessionIds.Method.getData.OutArg.Ids.STATUS,ref status);
-pe.extractObject<IData>(SessionIds.Method.getData.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(SessionIds.Method.getData.OutArg.ID.Name,ref Name);
+pe.extractInt(SessionIds.Method.getData.OutArg.ID.type,ref type);
+pe.extractRecord<Status>(SessionIds.Method.getData.OutArg.ID.status,ref status);
+pe.extractObject<IData>(SessionIds.Method.getData.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }
@@ -314,9 +314,9 @@ public IProcedure returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.getProcedure.OutArg.Names);
-pe.extractString(SessionIds.Method.getProcedure.OutArg.Ids.NAME,ref Name);
-pe.extractRecord<Status>(SessionIds.Method.getProcedure.OutArg.Ids.STATUS,ref status);
-pe.extractObject<IProcedure>(SessionIds.Method.getProcedure.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractString(SessionIds.Method.getProcedure.OutArg.ID.Name,ref Name);
+pe.extractRecord<Status>(SessionIds.Method.getProcedure.OutArg.ID.status,ref status);
+pe.extractObject<IProcedure>(SessionIds.Method.getProcedure.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }
@@ -330,8 +330,8 @@ public IElementSpace returnValue;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.getElementSpace.OutArg.Names);
-pe.extractRecord<Status>(SessionIds.Method.getElementSpace.OutArg.Ids.STATUS,ref status);
-pe.extractObject<IElementSpace>(SessionIds.Method.getElementSpace.OutArg.Ids.RETURN_VALUE,ref returnValue);
+pe.extractRecord<Status>(SessionIds.Method.getElementSpace.OutArg.ID.status,ref status);
+pe.extractObject<IElementSpace>(SessionIds.Method.getElementSpace.OutArg.ID.returnValue,ref returnValue);
 pe.leaveScope();
 }
 }
@@ -346,9 +346,9 @@ public Status status;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.getChanged.OutArg.Names);
-pe.extractRecordSequence<DataChange>(SessionIds.Method.getChanged.OutArg.Ids.CHANGEDDATA,ref ChangedData);
-pe.extractStringSequence(SessionIds.Method.getChanged.OutArg.Ids.CHANGEDELEMENTSPACES,ref ChangedElementSpaces);
-pe.extractRecord<Status>(SessionIds.Method.getChanged.OutArg.Ids.STATUS,ref status);
+pe.extractRecordSequence<DataChange>(SessionIds.Method.getChanged.OutArg.ID.ChangedData,ref ChangedData);
+pe.extractStringSequence(SessionIds.Method.getChanged.OutArg.ID.ChangedElementSpaces,ref ChangedElementSpaces);
+pe.extractRecord<Status>(SessionIds.Method.getChanged.OutArg.ID.status,ref status);
 pe.leaveScope();
 }
 }
@@ -361,7 +361,7 @@ public Status status;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.closeAllData.OutArg.Names);
-pe.extractRecord<Status>(SessionIds.Method.closeAllData.OutArg.Ids.STATUS,ref status);
+pe.extractRecord<Status>(SessionIds.Method.closeAllData.OutArg.ID.status,ref status);
 pe.leaveScope();
 }
 }
@@ -374,7 +374,7 @@ public Status status;
 public override void complete(IPacketExtractor pe)
 {
 pe.enterScope(SessionIds.Method.close.OutArg.Names);
-pe.extractRecord<Status>(SessionIds.Method.close.OutArg.Ids.STATUS,ref status);
+pe.extractRecord<Status>(SessionIds.Method.close.OutArg.ID.status,ref status);
 pe.leaveScope();
 }
 }
