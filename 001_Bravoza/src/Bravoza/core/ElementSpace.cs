@@ -166,7 +166,7 @@ namespace Bravoza.core
          * @param requestNr update count wanted
          * @returns latest RequestNr::m_UpdateCount
          */
-        internal int flushSetInserts(int requestNr, DateTime? timeout)
+        internal int flushSetInserts(int requestNr, DateTime? timeout = null)
         {
             // No pending inserts returns 0 without contacting any set.
             if (!m_ActiveInserts) return 0;

@@ -416,9 +416,9 @@ namespace Bravoza.core
             try
             {
                 errorIfReadOnly();
-                internalGetCardinality();
-                // An empty set skips everything, including the back-end call.
-                if (m_Card > 0)
+                // An empty set skips everything, including the back-end call; pending inserts
+                // count, so a set holding only those is emptied too.
+                if (internalGetCardinality() > 0)
                 {
                     // Before the pending inserts are dropped, the parent's matching entries are
                     // set to true; in this code true marks an element added to that set directly,

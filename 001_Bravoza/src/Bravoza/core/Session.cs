@@ -732,7 +732,7 @@ namespace Bravoza.core
 			}
 		}
 
-		public void updateData(IList<IData> changes, int timeout)
+		public void updateData(IList<IData> changes, int timeout = -1)
 		{
 			if (logger.IsInfoEnabled)
 			{

@@ -3,8 +3,6 @@ using NUnit.Framework;
 using NUnit.Framework.Constraints;
 using Bravoza;
 using log4net;
-using BinaryData.binaryfile;
-using Bravoza.Util;
 using System.Threading;
 
 namespace Bravoza.core.tests

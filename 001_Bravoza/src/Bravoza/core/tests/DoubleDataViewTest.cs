@@ -2,7 +2,6 @@ namespace Bravoza.core.tests
 {
     using System.Collections.Generic;
     using System.Reflection;
-    using Bravoza;
     using NUnit.Framework;
     using log4net;
 
@@ -1640,7 +1639,7 @@ namespace Bravoza.core.tests
         }
 
         [Test]
-        private void testSetValuesErrorAmount()
+        public void testSetValuesErrorAmount()
         {
             IMultiDimData p = setUp3D(false);
 

@@ -3,7 +3,6 @@ namespace Bravoza.core.tests
 	using System;
 	using System.Threading;
 	using System.Collections.Generic;
-	using Bravoza;
 
 	using NUnit.Framework;
 
@@ -272,7 +271,7 @@ namespace Bravoza.core.tests
 			iter.next();
 			// The third label is a number and not a string, so the search reports an error and
 			// returns false rather than throwing, as errors are set to be ignored.
-			ITuple tmptup = new Bravoza.Tuple("three", "dos", 9);
+			Bravoza.Tuple tmptup = new Bravoza.Tuple("three", "dos", 9);
 			bool lbfound = iter.lowerBound(tmptup);
 			Assert.AreEqual(2, m_MockCB.m_Messages.Count);
 			Assert.AreEqual(false, lbfound);

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Bravoza.core.tests;
-using Bravoza.Runtime;
 using NUnit.Framework;
 using log4net;
 

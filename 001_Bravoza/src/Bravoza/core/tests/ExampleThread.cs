@@ -4,7 +4,6 @@ using System.Threading;
 using log4net;
 
 using Spring.Threading;
-using Spring.Threading.AtomicTypes;
 using Spring.Threading.Locks;
 
 namespace Bravoza.core.tests

@@ -1,6 +1,5 @@
 using System;
 using NUnit.Framework;
-using Bravoza.Core;
 using Bravoza.core.tests;
 using rapi4net;
 namespace Bravoza.core.tests
@@ -300,7 +299,7 @@ namespace Bravoza.core.tests
 			bool readOnly = false;
 			m_MockSes.addData(getMockData3D("P", readOnly), m_RunThreadState);
 			m_MockSes.getMockData("P").m_ErrorSetter.setDefaultError();
-			IDataBase ms = m_Session.openData("P");
+			IData ms = m_Session.openData("P");
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
 			// An error while opening the data is reported with the Session prefix, not the data
 			// name.

@@ -8,7 +8,7 @@ namespace Bravoza.core.tests
 {
     using Element = Bravoza.core.Element;
     using ElementSpace = Bravoza.core.ElementSpace;
-    using IElement = Bravoza.core.IElement;
+    using IElement = Bravoza.IElement;
     using LabelRootSetIterator = Bravoza.core.LabelRootSetIterator;
 
     /// <summary> Unit test for class LabelRootSetIterator.

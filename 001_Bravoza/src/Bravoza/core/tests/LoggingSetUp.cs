@@ -7,9 +7,9 @@ namespace Bravoza.core.tests
 	/// Runs once before the fixtures in this namespace.
 	/// </summary>
 	[SetUpFixtureAttribute]
-	class LoggingSetUp
+	public class LoggingSetUp
 	{
-		[SetUpAttribute()]
+		[OneTimeSetUp]
 		public void setUpLogging()
 		{
 		}

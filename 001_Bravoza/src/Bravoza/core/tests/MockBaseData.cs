@@ -1,10 +1,10 @@
 using System;
 using System.Reflection;
-using rapi4net.RAPI;
 using log4net;
 
 namespace Bravoza.core.tests
 {
+    using rapi4net.RAPI;
 	/* abstract class for every actual data implementation. 
 	 * 
 	 * scalars

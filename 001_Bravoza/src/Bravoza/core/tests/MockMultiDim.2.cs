@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Spring.Threading.Locks;
-using rapi4net.RAPI;
 
 
 
 
 namespace Bravoza.core.tests
 {
+    using rapi4net.RAPI;
     /// <summary>
     /// test multi dimensional data
     /// </summary>

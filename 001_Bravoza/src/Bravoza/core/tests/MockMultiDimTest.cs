@@ -5,10 +5,10 @@ using armi4net;
 using log4net;
 using log4net.Config;
 using NUnit.Framework;
-using rapi4net.RAPI;
 
 namespace Bravoza.core.tests
 {
+    using rapi4net.RAPI;
     /// <summary>
     /// unittests for opening multidim view on testdata
     /// </summary>

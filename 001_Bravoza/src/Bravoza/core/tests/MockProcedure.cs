@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using rapi4net.RAPI;
 
 namespace Bravoza.core.tests
 {
+    using rapi4net.RAPI;
     /// <summary>
     /// For unittesting, thread is separated from process object, this object simply returns
     /// arg list which must have been set priorly. It is stil up to the test

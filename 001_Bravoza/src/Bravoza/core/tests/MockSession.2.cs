@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using rapi4net.RAPI;
 
 namespace Bravoza.core.tests
 {
+    using rapi4net.RAPI;
    internal class MockSession:SessionSkeleton
     {
       internal MockProcedure m_Proc;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using rapi4net;
+using RAPI = rapi4net.RAPI;
 
 namespace Bravoza.core.tests
 {

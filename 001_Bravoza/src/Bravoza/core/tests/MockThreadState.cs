@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Spring.Threading.Locks;
 using log4net;
-using rapi4net;
+using RAPI = rapi4net.RAPI;
 
 namespace Bravoza.core.tests
 {

@@ -268,7 +268,7 @@ namespace Bravoza.core.tests
 			double val= scal.Double;
 			Assert.AreEqual(1, val, 0.1); // value in mock is 1
 			Assert.AreEqual(1, scal.m_Card);
-			view1.setValue(new Tuple("fyra"), 5);
+			view1.setValue(new Bravoza.Tuple("fyra"), 5);
 			Assert.IsNotNull(view1.m_Buffer);
 			adm.empty();
 			// Emptying the admin drops the buffer of every open view and sets each count, scalar
@@ -293,7 +293,7 @@ namespace Bravoza.core.tests
 			double val= scal.Double;
 			Assert.AreEqual(1, val, 0.1); // value in mock is 1
 			Assert.AreEqual(1, scal.m_Card);
-			view1.setValue(new Tuple("fyra"), 5);
+			view1.setValue(new Bravoza.Tuple("fyra"), 5);
 			Assert.IsNotNull(view1.m_Buffer);
 			scal.empty();
 			// Emptying a scalar view keeps the buffer of the other view but leaves it with no
@@ -328,7 +328,7 @@ namespace Bravoza.core.tests
 			double val= scal.Double;
 			Assert.AreEqual(1, val, 0.1); // value in mock is 1
 			Assert.AreEqual(1, scal.m_Card);
-			adm.setValue(new Tuple("one", "uno", "fyra"), 5);
+			adm.setValue(new Bravoza.Tuple("one", "uno", "fyra"), 5);
 			Assert.IsNotNull(adm.m_Main.m_Buffer);
 			view1.empty();
 			Assert.IsNotNull(adm.m_Main.m_Buffer);
@@ -390,7 +390,7 @@ namespace Bravoza.core.tests
 			((MockMultiDim) m_MockSes.getMockData("P")).m_Views[0].m_ErrorSetter.setDefaultError();
 			// it throws an error but the user allow it.
 			userIgnoreError();
-			view.setValue(new Tuple("cuatro", "fyra"), 5.0);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 5.0);
 			view.flush();
 			// With the error ignored, a failing flush reports nothing at once; closing the admin
 			// reports nothing either.
@@ -413,7 +413,7 @@ namespace Bravoza.core.tests
 			((MockMultiDim) m_MockSes.getMockData("P")).m_Views[0].m_ErrorSetter.setDefaultError();
 			// it throws an error but the user allow it.
 			userIgnoreError();
-			view.setValue(new Tuple("cuatro", "fyra"), 5.0);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 5.0);
 			// Without any explicit flush, updateData still writes the buffered value and reports
 			// its error.
 			m_Session.updateData();
@@ -429,7 +429,7 @@ namespace Bravoza.core.tests
 			filter.restrict(0, "four");
 			IDataView view= adm.openView(filter);
 			MockBaseData bdata= ((MockMultiDim) m_MockSes.getMockData("P")).m_Views[0];
-			view.setValue(new Tuple("cuatro", "fyra"), 3.3);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 3.3);
 			adm.flush();
 			// flush alone leaves the write in the buffer; only sync passes it to the mock data, so
 			// the flush count stays 0 until then.
@@ -440,7 +440,7 @@ namespace Bravoza.core.tests
 			bdata.m_ErrorSetter.setDefaultError();
 			// it throws an error but the user allow it.
 			userIgnoreError();
-			view.setValue(new Tuple("cuatro", "fyra"), 4.3);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 4.3);
 			view.flush();
 			Assert.AreEqual(0, m_MockCB.m_Messages.Count);
 			adm.sync();
@@ -450,7 +450,7 @@ namespace Bravoza.core.tests
 			// A second sync with no new write reports nothing more, so an error is delivered only
 			// once.
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
-			view.setValue(new Tuple("cuatro", "fyra"), 5.3);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 5.3);
 			adm.sync();
 			// A new value gives a new write, and with the error still set it fails again, adding a
 			// second message.
@@ -470,7 +470,7 @@ namespace Bravoza.core.tests
 			// it throws an error but the user allow it.
 			userIgnoreError();
 			// writing the value will create an error.
-			view.setValue(new Tuple("cuatro", "fyra"), 5.0); 
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 5.0); 
 			// this will also give an error
 			int card= view1.Cardinality; 
 			// A pending write error on the shared data makes reading the cardinality of another
@@ -479,7 +479,7 @@ namespace Bravoza.core.tests
 			// The first and second view have only one error message, variable and labelspace.
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
 			Assert.AreEqual("P: muhahahahahaha", m_MockCB.m_Messages[0].Message);
-			view1.setValue(new Tuple("fyra"), 5.0);
+			view1.setValue(new Bravoza.Tuple("fyra"), 5.0);
 			m_Session.updateData();
 			adm.close();
 		}
@@ -497,8 +497,8 @@ namespace Bravoza.core.tests
 			// it throws an error but the user allow it.
 			userIgnoreError();
 			// writing the value will create an error.
-			view.setValue(new Tuple("cuatro", "fyra"), 5.0);
-			view1.setValue(new Tuple("f"), 5.0);
+			view.setValue(new Bravoza.Tuple("cuatro", "fyra"), 5.0);
+			view1.setValue(new Bravoza.Tuple("f"), 5.0);
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
 			// The write error on P stays pending, so the label error from view1 is the first
 			// message reported; P's error appears only after updateData.

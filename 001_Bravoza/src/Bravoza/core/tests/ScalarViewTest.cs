@@ -267,14 +267,14 @@ namespace Bravoza.core.tests
             Assert.AreEqual(5.0, d, 0.01);
             // Any new empty Tuple refers to the same single value as the tuple created by the
             // view.
-            dview.setValue(new Tuple(), 8.7);
+            dview.setValue(new Bravoza.Tuple(), 8.7);
             d = dview.getDouble(tup);
             Assert.AreEqual(8.7, d, 0.01);
-            dview.insert(new Tuple(), 7.8);
-            d = dview.getDouble(new Tuple());
+            dview.insert(new Bravoza.Tuple(), 7.8);
+            d = dview.getDouble(new Bravoza.Tuple());
             Assert.AreEqual(7.8, d, 0.01);
 
-            dview.insert(new Tuple(), 5);
+            dview.insert(new Bravoza.Tuple(), 5);
             Assert.AreEqual(5.0, myView.Double, 0.01);
             dview.setValue(tup, 11);
             Assert.AreEqual(11.0, myView.Double, 0.01);
@@ -325,31 +325,31 @@ namespace Bravoza.core.tests
             nel = dview.getElement(tup);
             Assert.AreEqual("nio", nel.Label);
             el.Label = "sju";
-            dview.setValue(new Tuple(), el);
-            nel = dview.getElement(new Tuple());
+            dview.setValue(new Bravoza.Tuple(), el);
+            nel = dview.getElement(new Bravoza.Tuple());
             Assert.AreEqual("sju", nel.Label);
             el.Label = "fem";
-            dview.insert(new Tuple(), el);
+            dview.insert(new Bravoza.Tuple(), el);
             sValue = dview.getString(tup);
             Assert.AreEqual("fem", sValue);
             try
             {
                 // Inserting a label that is not in the domain without the true flag throws; with
                 // true it is added, as the next insert shows.
-                dview.insert(new Tuple(), "onehunderedandeighty", false);
+                dview.insert(new Bravoza.Tuple(), "onehunderedandeighty", false);
                 Assert.Fail();
             }
             catch (BravozaRuntimeException)
             {
             }
-            dview.insert(new Tuple(), "tjugoett", true);
-            sValue = dview.getString(new Tuple());
+            dview.insert(new Bravoza.Tuple(), "tjugoett", true);
+            sValue = dview.getString(new Bravoza.Tuple());
             Assert.AreEqual("tjugoett", sValue);
 
             el.Label = "tvao";
             dview.setValue(tup, el);
             Assert.AreEqual("tvao", sview.String);
-            dview.setValue(new Tuple(), "tio");
+            dview.setValue(new Bravoza.Tuple(), "tio");
             Assert.AreEqual("tio", sview.Element.Label);
 
             IIterator it = dview.createIterator();
@@ -381,20 +381,20 @@ namespace Bravoza.core.tests
             dview.setValue(tup, 4);
             iValue = dview.getInt(tup);
             Assert.AreEqual(4, iValue);
-            dview.setValue(new Tuple(), 2);
-            iValue = dview.getInt(new Tuple());
+            dview.setValue(new Bravoza.Tuple(), 2);
+            iValue = dview.getInt(new Bravoza.Tuple());
             Assert.AreEqual(2, iValue);
             try
             {
                 // Inserting 180 without the flag throws for SubInt; 18 with the flag is accepted
                 // and read back.
-                dview.insert(new Tuple(), 180, false);
+                dview.insert(new Bravoza.Tuple(), 180, false);
                 Assert.Fail();
             }
             catch (BravozaRuntimeException)
             {
             }
-            dview.insert(new Tuple(), 18, true);
+            dview.insert(new Bravoza.Tuple(), 18, true);
 
             Assert.AreEqual(18, sview.Element.IntLabel);
 
@@ -434,8 +434,8 @@ namespace Bravoza.core.tests
             dview.setValue(tup, "default");
             s = dview.getString(tup);
             Assert.AreEqual("default", s);
-            dview.setValue(new Tuple(), "welcome");
-            s = dview.getString(new Tuple());
+            dview.setValue(new Bravoza.Tuple(), "welcome");
+            s = dview.getString(new Bravoza.Tuple());
             Assert.AreEqual("welcome", s);
 
             IIterator it = dview.createIterator();
@@ -443,7 +443,7 @@ namespace Bravoza.core.tests
             Assert.AreEqual("welcome", it.String);
             // On a string view, insert replaces the single value, which the iterator shows after
             // reset.
-            dview.insert(new Tuple(), "onehunderdandeighty");
+            dview.insert(new Bravoza.Tuple(), "onehunderdandeighty");
             it.reset();
             it.next();
             Assert.AreEqual("onehunderdandeighty", it.String);
@@ -475,15 +475,15 @@ namespace Bravoza.core.tests
             dview.setValue(tup, 117);
             i = dview.getInt(tup);
             Assert.AreEqual(117, i);
-            dview.setValue(new Tuple(), 100);
-            i = dview.getInt(new Tuple());
+            dview.setValue(new Bravoza.Tuple(), 100);
+            i = dview.getInt(new Bravoza.Tuple());
             Assert.AreEqual(100, i);
 
             IIterator it = dview.createIterator();
             it.next();
             Assert.AreEqual(100, it.Int);
             // Insert on an integer view likewise replaces the only value.
-            dview.insert(new Tuple(), 180);
+            dview.insert(new Bravoza.Tuple(), 180);
             it.reset();
             it.next();
             Assert.AreEqual(180, it.Int);

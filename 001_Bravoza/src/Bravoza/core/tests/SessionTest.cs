@@ -113,7 +113,7 @@ namespace Bravoza.core.tests
             m_MockSes.addData(p2, m_RunThreadState);
             IMultiDimData p2d = m_Session.openMultiDim("P2");
 
-            Tuple t = new Tuple("one", "dos");
+            Bravoza.Tuple t = new Bravoza.Tuple("one", "dos");
 
             p1d.setValue(t, 4.0);
             p2d.setValue(t, 4.0);
@@ -144,7 +144,7 @@ namespace Bravoza.core.tests
             IMultiDimData p2d = m_Session.openMultiDim("B");
             IMultiDimData p3d = m_Session.openMultiDim("C");
 
-            Tuple t = new Tuple("one", "dos");
+            Bravoza.Tuple t = new Bravoza.Tuple("one", "dos");
 
             p1d.setValue(t, 3.0);
             p2d.setValue(t, 3.0);
@@ -308,7 +308,7 @@ namespace Bravoza.core.tests
             
             //fill the buffers
             t.add("nine");
-            p.setValue(new Tuple("nine"), 9.0);
+            p.setValue(new Bravoza.Tuple("nine"), 9.0);
             // Releases m_RunThreadState after the delay and then starts dataDelay, so the set and
             // the data are released one after the other.
             ChainedThreadDelay delay = new ChainedThreadDelay(m_RunThreadState, delayTime, dataDelay);
@@ -1448,7 +1448,7 @@ namespace Bravoza.core.tests
             // to carry them all.
             m_Session.reserveBuffer(5250);     
             m_Session.Timeout = 20;
-            p.insert(new Tuple("four", "tres"), 3.14);
+            p.insert(new Bravoza.Tuple("four", "tres"), 3.14);
 
             string snew = "new";
             try
@@ -1466,7 +1466,7 @@ namespace Bravoza.core.tests
 
             dataState.activate(); // allow the flush to return
             m_Session.updateData(); //to submit all the new elements
-            p.insert(new Tuple("new2", "tres"), 3.14);
+            p.insert(new Bravoza.Tuple("new2", "tres"), 3.14);
             try
             {
                 // This reservation has to succeed after the update has freed the buffer.
@@ -1533,7 +1533,7 @@ namespace Bravoza.core.tests
             m_MockSes.addData(getMockData3D("Q", false), m_RunThreadState);
 
             IMultiDimData p = m_Session.openMultiDim("P");
-            p.setValue(new Tuple("two", "dos", "tvao"), 2.0); //to be flushed
+            p.setValue(new Bravoza.Tuple("two", "dos", "tvao"), 2.0); //to be flushed
             m_MockSes.getMockData("P").m_ErrorSetter.setCustomError(BravozaMessageCode.AM_Runtime, "Error in flushing P");
             userIgnoreError();
             // The flush error is stored and is not reported yet.
@@ -1566,11 +1566,11 @@ namespace Bravoza.core.tests
 
             userIgnoreError();
             IMultiDimData p = m_Session.openMultiDim("P");
-            p.setValue(new Tuple("two", "dos", "tvao"), 2.0); //to be flushed
+            p.setValue(new Bravoza.Tuple("two", "dos", "tvao"), 2.0); //to be flushed
             m_MockSes.getMockData("P").m_ErrorSetter.setCustomError(BravozaMessageCode.AM_Runtime, "Error in flushing P");
 
             IMultiDimData q = m_Session.openMultiDim("Q");
-            q.setValue(new Tuple("two", "dos", "tvao"), 2.0); //to be flushed
+            q.setValue(new Bravoza.Tuple("two", "dos", "tvao"), 2.0); //to be flushed
             m_MockSes.getMockData("Q").m_ErrorSetter.setCustomError(BravozaMessageCode.AM_Runtime, "Error in flusing Q");
 
             // A single updateData reports the stored flush errors of both P and Q, one message

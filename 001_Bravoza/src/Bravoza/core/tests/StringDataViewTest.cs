@@ -446,13 +446,13 @@ namespace Bravoza.core.tests
 
             string value;
 
-            value = mdata.getString(new Tuple("four", "seis"));
+            value = mdata.getString(new Bravoza.Tuple("four", "seis"));
             Assert.AreEqual("", value);
 
-            value = mdata.getString(new Tuple("six", "ocho"));
+            value = mdata.getString(new Bravoza.Tuple("six", "ocho"));
             Assert.AreEqual("nod", value);
 
-            mdata.setValue(new Tuple("two", "tres"), "zoo");
+            mdata.setValue(new Bravoza.Tuple("two", "tres"), "zoo");
 
             // A write is kept in the client-side buffer and not sent straight away, so the buffer
             // holds the element numbers and value until a flush.
@@ -529,10 +529,10 @@ namespace Bravoza.core.tests
             // Three domains against two-dimensional data can never be compatible, whatever the
             // labels are.
             BaseSet[] sets = new BaseSet[3];
-            sets[0] = m_Session.openSet("T0");
-            sets[1] = m_Session.openSet("T1");
-            sets[2] = m_Session.openSet("T2");
-            Bravoza.Tuple tup1 = new Bravoza.Tuple(m_Session, 3, sets);
+            sets[0] = (BaseSet)m_Session.openSet("T0");
+            sets[1] = (BaseSet)m_Session.openSet("T1");
+            sets[2] = (BaseSet)m_Session.openSet("T2");
+            Tuple tup1 = new Tuple(m_Session, 3, sets);
 
             bool compatible = data.tupleCompatible(tup1);
             Assert.AreEqual(false, compatible);
@@ -540,9 +540,9 @@ namespace Bravoza.core.tests
 
             //Only with a subset of domains.
             BaseSet[] sets1 = new BaseSet[2];
-            sets1[0] = m_Session.openSet("T0");
-            sets1[1] = m_Session.openSet("S1");
-            Bravoza.Tuple tup2 = new Bravoza.Tuple(m_Session, 2, sets1);
+            sets1[0] = (BaseSet)m_Session.openSet("T0");
+            sets1[1] = (BaseSet)m_Session.openSet("S1");
+            Tuple tup2 = new Tuple(m_Session, 2, sets1);
 
             compatible = data.tupleCompatible(tup2);
             Assert.AreEqual(true, compatible);
@@ -556,9 +556,9 @@ namespace Bravoza.core.tests
 
             //For the aphe flavour duplication.
             BaseSet[] sets2 = new BaseSet[2];
-            sets2[0] = m_Session.openSet("T0");
-            sets2[1] = m_Session.openSet("T0");
-            Bravoza.Tuple tup3 = new Bravoza.Tuple(m_Session, 2, sets2);
+            sets2[0] = (BaseSet)m_Session.openSet("T0");
+            sets2[1] = (BaseSet)m_Session.openSet("T0");
+            Tuple tup3 = new Tuple(m_Session, 2, sets2);
             Assert.False(data.tupleCompatible(tup3));
 
             data.close();
@@ -629,7 +629,7 @@ namespace Bravoza.core.tests
 
             try
             {
-                mdata.insert(new Tuple("No", "Dont"), "write");
+                mdata.insert(new Bravoza.Tuple("No", "Dont"), "write");
                 Assert.Fail("expected a throw because data is not writable");
             }
             catch (BravozaInvalidUseException)
@@ -666,7 +666,7 @@ namespace Bravoza.core.tests
             BaseSet setT = getBaseSet("T0");
             BaseSet setTT = getBaseSet("T1");
 
-            mdata.insert(new Tuple("hey", "new"), "inserted");
+            mdata.insert(new Bravoza.Tuple("hey", "new"), "inserted");
 
             Assert.NotNull(mdata.m_Main.m_Buffer);
 
@@ -678,7 +678,7 @@ namespace Bravoza.core.tests
             try
             {
                 // A double value for text data must be rejected even on the insert path.
-                mdata.insert(new Tuple("whats", "this?"), 7.8);
+                mdata.insert(new Bravoza.Tuple("whats", "this?"), 7.8);
                 Assert.Fail("expected a throw because data is not double typed!!");
             }
             catch (BravozaInvalidUseException)

@@ -91,7 +91,7 @@ namespace Bravoza.core.tests
 
             // lowerBound moves to the first stored position at or after the given tuple; (five,
             // ocho) has a value, so the iterator stays exactly there.
-            iter.lowerBound(new Tuple("five", "ocho"));
+            iter.lowerBound(new Bravoza.Tuple("five", "ocho"));
             tuple = iter.Tuple;
             checktup(tuple, 5, 8);
 

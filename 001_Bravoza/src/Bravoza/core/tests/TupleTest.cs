@@ -337,7 +337,7 @@ namespace Bravoza.core.tests
 			userIgnoreError();
 			elem.add("");
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
-			Assert.AreEqual("S0: Empty string is not a valid label.", ((Message)m_MockCB.m_Messages[0]).Message);
+			Assert.AreEqual("S0: Empty string is not a valid label.", ((BravozaMessage)m_MockCB.m_Messages[0]).Message);
 		}
 
 		[TestAttribute]
@@ -573,7 +573,7 @@ namespace Bravoza.core.tests
 			string label = tuple[0].Label;
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
 			// The message names the set and says it is a subset of Integers.
-			Assert.AreEqual("SubInt: Set is a subset of Integers.", ((Message) m_MockCB.m_Messages[0]).Message);
+			Assert.AreEqual("SubInt: Set is a subset of Integers.", ((BravozaMessage) m_MockCB.m_Messages[0]).Message);
 			
 			tuple[0].Label = "eight";
 			Assert.AreEqual(2, m_MockCB.m_Messages.Count);
@@ -590,7 +590,7 @@ namespace Bravoza.core.tests
 			IElement elem = createTuple1D()[2];
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
 			// Tuple index errors are reported under the name "Tuple".
-			Assert.AreEqual("Tuple: The index is too high.", ((Message) m_MockCB.m_Messages[0]).Message);
+			Assert.AreEqual("Tuple: The index is too high.", ((BravozaMessage) m_MockCB.m_Messages[0]).Message);
 		}
 		
 		//-------------------------------------
@@ -820,7 +820,7 @@ namespace Bravoza.core.tests
 			// the callback prefixed with the set name.
 			Assert.IsNull(elem.Label);
 			Assert.AreEqual(1, m_MockCB.m_Messages.Count);
-			Assert.AreEqual("S0: muhahahahahaha", ((Message) m_MockCB.m_Messages[0]).Message);
+			Assert.AreEqual("S0: muhahahahahaha", ((BravozaMessage) m_MockCB.m_Messages[0]).Message);
 		}
 
 		[TestAttribute]
@@ -884,8 +884,8 @@ namespace Bravoza.core.tests
 			string fifth = "aotta";
 			string sixth = "elva";
 			
-			myTuple.setTuple(new Tuple(new object[] {first, third, fifth}));
-			assignTuple.setTuple(new Tuple(new object[] {second, fourth, sixth}));
+			myTuple.setTuple(new Bravoza.Tuple(new object[] {first, third, fifth}));
+			assignTuple.setTuple(new Bravoza.Tuple(new object[] {second, fourth, sixth}));
 			// setEmpty and assigning an empty label both give an empty label string, and it can be
 			// copied between tuples.
 			myTuple[0].setEmpty();

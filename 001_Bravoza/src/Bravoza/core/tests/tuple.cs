@@ -103,7 +103,7 @@ namespace Bravoza.core.tests
 		}
 		internal override void setValue(Valuerecord val)
 		{
-			val.type = (int)Session.ValueType.dtDouble;
+			val.type = Value.VALTYPE_DOUBLE;
 			val.dval = m_value;
 		}
 
@@ -128,7 +128,7 @@ namespace Bravoza.core.tests
 
 		internal override void setValue(Valuerecord val)
 		{
-			val.type = (int)Session.ValueType.dtInteger;
+			val.type = Value.VALTYPE_INT;
 			val.ival = m_value;
 		}
 
@@ -149,7 +149,7 @@ namespace Bravoza.core.tests
 		}
 		internal override void setValue(Valuerecord val)
 		{
-			val.type = (int)Session.ValueType.dtElement;
+			val.type = Value.VALTYPE_ELEM;
 			val.ival = m_value;
 		}
 
@@ -175,7 +175,7 @@ namespace Bravoza.core.tests
 
 		internal override void setValue(Valuerecord val)
 		{
-			val.type = (int)Session.ValueType.dtString;
+			val.type = Value.VALTYPE_STRING;
 			val.sval = m_value;
 		}
 
