@@ -157,6 +157,8 @@ namespace armi4net.Implementation
             try {
                 m_vectorHeartbeatMonitor.Add(hm);
                 m_vectorHeartbeatMonitor.Sort();
+                // Wakes a worker that waits on an empty list, so the new monitor is scheduled.
+                m_Cond.Signal();
             } finally {
                 m_Lock.Unlock();
             }

@@ -117,7 +117,7 @@ namespace Bravoza.core
 
         internal string getHostName()
         {
-            return BaseHostExeName + ".exe";
+            return BaseHostExeName + (OperatingSystem.IsWindows() ? ".exe" : "");
         }
 
         /// <summary>
@@ -138,7 +138,7 @@ namespace Bravoza.core
                 throw new System.Exception("Unable to access BRAVOZA folder '" + bravozaFolder + "'.");
             }
 
-            FileInfo bravozaBinFolder = new FileInfo(bravozaFolder.ToString() + "\\Bin");
+            FileInfo bravozaBinFolder = new FileInfo(Path.Combine(bravozaFolder.ToString(), "Bin"));
             if (!bravozaBinFolder.Directory.Exists)
             {
                 if (logger.IsErrorEnabled)
@@ -149,9 +149,9 @@ namespace Bravoza.core
                 throw new System.Exception("Unable to access BRAVOZA bin folder '" + bravozaBinFolder + "'.");
             }
 
-            // The trailing ';' separates the Bin folder from the existing PATH it is prepended to.
-            m_strSearchPathAppend = bravozaBinFolder.ToString() + ";";
-            FileInfo bravozaBinDll = new FileInfo(bravozaBinFolder.ToString() + "\\libaimms3.dll");
+            // The trailing separator parts the Bin folder from the existing PATH it is prepended to.
+            m_strSearchPathAppend = bravozaBinFolder.ToString() + Path.PathSeparator;
+            FileInfo bravozaBinDll = new FileInfo(Path.Combine(bravozaBinFolder.ToString(), EngineLibraryFile));
             if (!bravozaBinDll.Exists)
             {
                 if (logger.IsErrorEnabled)
@@ -165,7 +165,7 @@ namespace Bravoza.core
             string strHostName  = this.getHostName();
             // The host folder defaults to "." when the configuration gives none. Relative paths
             // then resolve against the current directory.
-            m_strHostSrvExe = new FileInfo(m_strHostFolder + "\\" + strHostName);
+            m_strHostSrvExe = new FileInfo(Path.Combine(m_strHostFolder, strHostName));
             if (!m_strHostSrvExe.Exists)
             {
                 FileInfo localHostPath = m_strHostSrvExe;
@@ -206,10 +206,9 @@ namespace Bravoza.core
                         }
                         else
                         {
-                          // The home value is joined to "cpp\bin\" without a separator, so it has
-                          // to end in a path separator for this path to be found.
-                          m_strHostSrvExe = new FileInfo(sdkHomePath.ToString() +
-                              "cpp\\bin\\" + strHostName);
+                          // The host program lies in cpp/bin under the home folder.
+                          m_strHostSrvExe = new FileInfo(Path.Combine(sdkHomePath.ToString(),
+                              "cpp", "bin", strHostName));
 
                           if (!m_strHostSrvExe.Exists)
                             {
@@ -300,6 +299,9 @@ namespace Bravoza.core
         private Bravoza.IConfig m_Config;
 
         private const string BaseHostExeName = "renrora_a3host";
+
+        /// <summary>The engine library that must lie in the engine's Bin folder.</summary>
+        internal const string EngineLibraryFile = "libaimms3.dll";
 
         private List<string> m_listArguments;
 

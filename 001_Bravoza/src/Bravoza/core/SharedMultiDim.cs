@@ -293,7 +293,7 @@ namespace Bravoza.core
                 {
                     logger.InfoFormat("{0}: wrapped.find()",m_LogName);
                 }
-                Valuerecord val = new Valuerecord();
+                Valuerecord val = new rapi4net.RAPI.Value();
                 m_ErrorHandler.safeCall(
                     delegate(ref Status status)
                         {

@@ -156,8 +156,8 @@ namespace rapi4net.RAPI
 		/// </summary>
 		void initScalarInvoke (IPacketExtractor pe, IPacketInserter pi)
 		{
-			Valuerecord defvalue = new Valuerecord (); // init to make compiler happy
-			Valuerecord val = new Valuerecord (); // init to make compiler happy
+			Valuerecord defvalue = new Value (); // the client sends the tagged form
+			Valuerecord val = new Value (); // the client sends the tagged form
 			bool readOnly = false;
 			Status status = new Status (); // init to make compiler happy
 
@@ -314,7 +314,7 @@ namespace rapi4net.RAPI
 		void findInvoke (IPacketExtractor pe, IPacketInserter pi)
 		{
 			int[] tuple = new int[0];
-			Valuerecord val = new Valuerecord (); // init to make compiler happy
+			Valuerecord val = new Value (); // the client sends the tagged form
 			Status status = new Status (); // init to make compiler happy
 
 			pe.enterScope (DataIds.Method.find.InArg.Names);
@@ -337,7 +337,7 @@ namespace rapi4net.RAPI
 		/// </summary>
 		void setScalarValueInvoke (IPacketExtractor pe, IPacketInserter pi)
 		{
-			Valuerecord val = new Valuerecord (); // init to make compiler happy
+			Valuerecord val = new Value (); // the client sends the tagged form
 			Status status = new Status (); // init to make compiler happy
 
 			pe.enterScope (DataIds.Method.setScalarValue.InArg.Names);

@@ -61,6 +61,19 @@ namespace armi4net.Implementation.Tests
 			return hbm;
 		}
 
+		/// a monitor added while the thread already runs on an empty list is still polled
+		[Test]
+		public void testAddWhileRunning()
+		{
+			m_HeartbeatMonitorThread.startMonitoring();
+			MockARMIObject obj = new MockARMIObject(50);
+			MockHeartbeatMonitorCallback callback = new MockHeartbeatMonitorCallback();
+			createMonitor(obj, callback, 20);
+
+			callback.awaitEventCount(1);
+			Assert.IsNotEmpty(callback.m_vectorSuccess, "Success events");
+		}
+
 		///test add and cancel
 		[Test]
 		public void testAddCancel()

@@ -1,0 +1,66 @@
+using System;
+using Bravoza;
+
+namespace Example
+{
+    /// <summary>
+    /// What a caller of the SDK writes:
+    ///   example engine LOCATION PROJECT   LOCATION: an engine folder, or tcp://HOST:PORT of a running engine
+    /// </summary>
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            if (args.Length == 3 && args[0] == "engine")
+            {
+                runEngine(args[1], args[2]);
+                return 0;
+            }
+            Console.Error.WriteLine("usage: example engine ENGINE-FOLDER|tcp://HOST:PORT PROJECT-FILE");
+            return 2;
+        }
+
+        private static void runEngine(string location, string project)
+        {
+            IConfig config = BRAVOZA.createDefaultConfig();
+            // The engine's host program is shipped beside this program.
+            config.HostFolder = AppContext.BaseDirectory;
+            ISession session = BRAVOZA.openSession(location, project, config);
+            try
+            {
+                ISetData cities = session.openSet("Cities");
+                IScalarData rate = session.openScalar("Rate");
+                printSet(cities);
+                Console.WriteLine("Rate = " + rate.Double);
+
+                cities.add("Maastricht");
+                if (cities.contains("Groningen"))
+                {
+                    cities.remove("Groningen");
+                }
+                rate.setValue(rate.Double * 2);
+                session.updateData();
+                printSet(cities);
+                Console.WriteLine("Rate = " + rate.Double);
+            }
+            finally
+            {
+                session.close();
+            }
+        }
+
+        private static void printSet(ISetData set)
+        {
+            Console.Write(set.Name + " (" + set.Cardinality + "):");
+            ISetIterator it = set.createIterator();
+            IElement element = it.createElement();
+            while (it.next())
+            {
+                it.getElement(element);
+                Console.Write(" " + element.Label);
+            }
+            it.close();
+            Console.WriteLine();
+        }
+    }
+}
