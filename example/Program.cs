@@ -30,8 +30,10 @@ namespace Example
             {
                 ISetData cities = session.openSet("Cities");
                 IScalarData rate = session.openScalar("Rate");
+                IMultiDimData distance = session.openMultiDim("Distance");
                 printSet(cities);
                 Console.WriteLine("Rate = " + rate.Double);
+                printParameter(distance);
 
                 cities.add("Maastricht");
                 if (cities.contains("Groningen"))
@@ -39,14 +41,28 @@ namespace Example
                     cities.remove("Groningen");
                 }
                 rate.setValue(rate.Double * 2);
+                distance.setValue(new Bravoza.Tuple("Amsterdam", "Maastricht"), 213.0);
                 session.updateData();
                 printSet(cities);
                 Console.WriteLine("Rate = " + rate.Double);
+                printParameter(distance);
             }
             finally
             {
                 session.close();
             }
+        }
+
+        private static void printParameter(IMultiDimData parameter)
+        {
+            Console.WriteLine(parameter.Name + ":");
+            IIterator it = parameter.createIterator();
+            while (it.next())
+            {
+                ITuple tuple = it.Tuple;
+                Console.WriteLine("  (" + tuple[0].Label + ", " + tuple[1].Label + ") = " + it.Double);
+            }
+            it.close();
         }
 
         private static void printSet(ISetData set)

@@ -55,11 +55,13 @@ namespace Bravoza.EndToEnd
                 ISession first = BRAVOZA.openSession(uri, project, config());
                 first.openSet("Cities").add("Delft");
                 first.openScalar("Count").setValue(7);
+                first.openMultiDim("Population").setValue(new Tuple("Utrecht"), 361);
                 first.close();
 
                 ISession second = BRAVOZA.openSession(uri, project, config());
                 Assert.True(second.openSet("Cities").contains("Delft"));
                 Assert.AreEqual(7, second.openScalar("Count").Int);
+                Assert.AreEqual(361, second.openMultiDim("Population").getInt(new Tuple("Utrecht")));
                 second.close();
             }
             finally
