@@ -46,6 +46,14 @@ namespace Example
                 printSet(cities);
                 Console.WriteLine("Rate = " + rate.Double);
                 printParameter(distance);
+
+                IProcedure solve = session.openProcedure("Solve");
+                IData[] arguments = new IData[solve.getNumberOfArguments()];
+                for (int i = 0; i < arguments.Length; i++)
+                {
+                    arguments[i] = solve.getArgument(i);
+                }
+                Console.WriteLine("Solve returned " + solve.run(arguments));
             }
             finally
             {

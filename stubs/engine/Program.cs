@@ -30,7 +30,11 @@ namespace EngineStandIn
                 return 0;
             }
 
-            ICore core = ARMI.createInstance(ARMI.createDefaultResourceResolver(), ARMI.createDefaultConfig());
+            // One dispatcher thread: the engine handles a client's calls in the order they are sent,
+            // so a read after a write sees the write.
+            armi4net.IConfig config = ARMI.createDefaultConfig();
+            config.DispatcherThreads = 1;
+            ICore core = ARMI.createInstance(ARMI.createDefaultResourceResolver(), config);
             EngineServer server = new EngineServer();
             try
             {

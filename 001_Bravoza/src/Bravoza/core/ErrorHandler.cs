@@ -358,8 +358,8 @@ namespace Bravoza.core
             }
 
             InternalException iex = new InternalException();
-            iex.addMessage(new BravozaMessage(code, string.Format("{0}.{1}: {2}", m_Name, funcname, iex.Message)));
-            throw ex;
+            iex.addMessage(new BravozaMessage(code, string.Format("{0}.{1}: {2}", m_Name, funcname, ex.Message)));
+            throw iex;
         }
 
         /**
