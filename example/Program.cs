@@ -1,11 +1,13 @@
 using System;
 using Bravoza;
+using com.bravoza.pro.api;
 
 namespace Example
 {
     /// <summary>
     /// What a caller of the SDK writes:
     ///   example engine LOCATION PROJECT   LOCATION: an engine folder, or tcp://HOST:PORT of a running engine
+    ///   example jobs ENDPOINT USER        ENDPOINT: tcp://HOST:PORT of a job server
     /// </summary>
     internal static class Program
     {
@@ -16,7 +18,13 @@ namespace Example
                 runEngine(args[1], args[2]);
                 return 0;
             }
+            if (args.Length == 3 && args[0] == "jobs")
+            {
+                runJobs(args[1], args[2]);
+                return 0;
+            }
             Console.Error.WriteLine("usage: example engine ENGINE-FOLDER|tcp://HOST:PORT PROJECT-FILE");
+            Console.Error.WriteLine("       example jobs tcp://HOST:PORT USER");
             return 2;
         }
 
@@ -58,6 +66,32 @@ namespace Example
             finally
             {
                 session.close();
+            }
+        }
+
+        private static void runJobs(string endpoint, string user)
+        {
+            Server server = Server.createConnection(new ServerConfig(user, "", "example", endpoint));
+            try
+            {
+                JobInteractor interactor = new JobInteractor(100);
+                ProcedureCall call = new ProcedureCall("Solve", new Parameter(2.5), new StringParameter("fast"));
+                Job job = server.scheduleJob(new JobConfig("Sample", "1.0", "example job", call), interactor);
+                InteractiveJobEvent e;
+                while ((e = interactor.waitForEvent(TimeSpan.FromSeconds(30))) != InteractiveJobEvent.Finished && e != InteractiveJobEvent.TimeOut)
+                {
+                    Console.WriteLine("event: " + e);
+                }
+                Console.WriteLine("event: " + e);
+                job.refresh();
+                foreach (Job listed in server.getCurrentJobs())
+                {
+                    Console.WriteLine(listed);
+                }
+            }
+            finally
+            {
+                server.closeConnection();
             }
         }
 

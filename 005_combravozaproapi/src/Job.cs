@@ -96,9 +96,9 @@ namespace com.bravoza.pro.api
         /// <returns>true if the session has ended, false otherwise.</returns>
         public bool hasEnded()
         {
-            // Relies on the SessionState ordering: every value from ERROR upward counts as ended,
-            // every value below it as still pending or running.
-            return this.Status >= SessionState.ERROR;
+            // Relies on the SessionState ordering: every value from FINISHED upward counts as
+            // ended, every value below it as still pending or running.
+            return this.Status >= SessionState.FINISHED;
         }
 
         /// <summary>

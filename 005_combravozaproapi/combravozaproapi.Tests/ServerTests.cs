@@ -1,0 +1,158 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using NUnit.Framework;
+
+namespace com.bravoza.pro.api.Tests
+{
+    /// <summary>
+    /// Base of the tests of the client API as a caller uses it, against the job-server stand-in
+    /// (stubs/proserver) started on a free loopback port for the fixture; a job runs one second
+    /// there. Each test has a connection of its own.
+    /// </summary>
+    class JobServerTest
+    {
+        private Process m_Server;
+        protected string m_Endpoint;
+        protected Server m_Connection;
+
+        internal static int freePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        [OneTimeSetUp]
+        public void startServer()
+        {
+            m_Endpoint = "tcp://127.0.0.1:" + freePort();
+            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "proserver"), m_Endpoint + " --run-ms 1000");
+            info.RedirectStandardInput = true;
+            info.RedirectStandardOutput = true;
+            info.UseShellExecute = false;
+            m_Server = Process.Start(info);
+            StringAssert.Contains("listening", m_Server.StandardOutput.ReadLine());
+        }
+
+        [OneTimeTearDown]
+        public void stopServer()
+        {
+            m_Server.StandardInput.WriteLine("quit");
+            if (!m_Server.WaitForExit(20000))
+            {
+                m_Server.Kill();
+            }
+        }
+
+        [SetUp]
+        public void connect()
+        {
+            m_Connection = Server.createConnection(new ServerConfig("ann", "secret", "test", m_Endpoint));
+        }
+
+        [TearDown]
+        public void disconnect()
+        {
+            m_Connection.closeConnection();
+        }
+    }
+
+    [TestFixture]
+    class ServerTests : JobServerTest
+    {
+        private static JobConfig config(string description)
+        {
+            return new JobConfig("Planning", "2.1", description,
+                new ProcedureCall("Solve", new Parameter(2.5), new StringParameter("fast")));
+        }
+
+        private static InteractiveJobEvent next(JobInteractor interactor)
+        {
+            return interactor.waitForEvent(TimeSpan.FromSeconds(20));
+        }
+
+        [Test]
+        public void testScheduleWithInteractor()
+        {
+            JobInteractor interactor = new JobInteractor(100);
+            m_Connection.scheduleJob(config("with interactor"), interactor);
+
+            // The stand-in hands the main call back to the client before it completes the job.
+            Assert.AreEqual(InteractiveJobEvent.ProcedureCall, next(interactor));
+            ProcedureCall call = interactor.firstIncomingProcedureCall();
+            Assert.AreEqual("Solve", call.ProcedureName);
+            Assert.AreEqual(2.5, ((Parameter)call.ProcedureArguments[0]).Data[0].value);
+            Assert.AreEqual("fast", ((StringParameter)call.ProcedureArguments[1]).Data[0].value);
+            Assert.AreEqual(InteractiveJobEvent.Finished, next(interactor));
+        }
+
+        [Test]
+        public void testScheduleWithoutInteractorAndRefresh()
+        {
+            Job job = m_Connection.scheduleJob(config("without interactor"));
+            DateTime until = DateTime.Now.AddSeconds(20);
+            do
+            {
+                System.Threading.Thread.Sleep(100);
+                job.refresh();
+            }
+            while (!job.hasEnded() && DateTime.Now < until);
+            Assert.AreEqual(SessionState.FINISHED, job.Status);
+        }
+
+        [Test]
+        public void testInjectQueueAndStop()
+        {
+            JobInteractor interactor = new JobInteractor(100);
+            Job job = m_Connection.scheduleJob(config("steered"), interactor);
+            Assert.AreEqual(InteractiveJobEvent.ProcedureCall, next(interactor));
+            interactor.inject(new ProcedureCall("Report", new StringParameter("now")));
+            interactor.queue(new ProcedureCall("Export", new Parameter(1.0)));
+            interactor.stopSolve();
+            interactor.stopTask();
+
+            // The stopped main procedure comes back as an error, then the job finishes.
+            Assert.AreEqual(InteractiveJobEvent.Error, next(interactor));
+            Assert.AreEqual(InteractiveJobEvent.Finished, next(interactor));
+            job.refresh();
+            Assert.AreEqual(SessionState.INTERRUPTED, job.Status);
+            Assert.True(job.hasEnded());
+        }
+
+        [Test]
+        public void testListTerminateAndDelete()
+        {
+            Job job = m_Connection.scheduleJob(config("listed"));
+            Job listed = m_Connection.getCurrentJobs().Single(j => j.SessionId == job.SessionId);
+            Assert.AreEqual("Planning 2.1", listed.App);
+            Assert.AreEqual("listed", listed.Description);
+            Assert.AreEqual("ann@test", listed.Owner);
+            Assert.That(listed.Created, Is.EqualTo(DateTime.Now).Within(TimeSpan.FromMinutes(1)));
+            Assert.AreEqual(TimeSpan.Zero, listed.QueueTime);
+
+            JobInteractor interactor = new JobInteractor(100);
+            listed.JobInteractor = interactor;
+            listed.terminate();
+            // This interactor did not send the main call, so its end shows as Finished only.
+            Assert.AreEqual(InteractiveJobEvent.Finished, next(interactor));
+            listed.refresh();
+            Assert.AreEqual(SessionState.INTERRUPTED, listed.Status);
+
+            listed.delete();
+            Assert.False(m_Connection.getCurrentJobs().Any(j => j.SessionId == job.SessionId));
+        }
+
+        [Test]
+        public void testNothingListening()
+        {
+            Assert.Throws<RuntimeException>(() =>
+                Server.createConnection(new ServerConfig("ann", "secret", "test", "tcp://127.0.0.1:" + freePort())));
+        }
+    }
+}
