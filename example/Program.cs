@@ -7,7 +7,7 @@ namespace Example
     /// <summary>
     /// What a caller of the SDK writes:
     ///   example engine LOCATION PROJECT   LOCATION: an engine folder, or tcp://HOST:PORT of a running engine
-    ///   example jobs ENDPOINT USER        ENDPOINT: tcp://HOST:PORT of a job server
+    ///   example jobs ENDPOINT USER        ENDPOINT: tcp://HOST:PORT or ws://HOST:PORT of a job server
     /// </summary>
     internal static class Program
     {
@@ -24,7 +24,7 @@ namespace Example
                 return 0;
             }
             Console.Error.WriteLine("usage: example engine ENGINE-FOLDER|tcp://HOST:PORT PROJECT-FILE");
-            Console.Error.WriteLine("       example jobs tcp://HOST:PORT USER");
+            Console.Error.WriteLine("       example jobs tcp://HOST:PORT|ws://HOST:PORT USER");
             return 2;
         }
 
@@ -72,8 +72,14 @@ namespace Example
         private static void runJobs(string endpoint, string user)
         {
             Server server = Server.createConnection(new ServerConfig(user, "", "example", endpoint));
+            string input = System.IO.Path.GetTempFileName();
+            string output = input + ".back";
             try
             {
+                System.IO.File.WriteAllText(input, "input of the example job");
+                server.uploadLocalFileToStorage(input, "example/input/data.txt");
+                Console.WriteLine("uploaded " + input);
+
                 JobInteractor interactor = new JobInteractor(100);
                 ProcedureCall call = new ProcedureCall("Solve", new Parameter(2.5), new StringParameter("fast"));
                 Job job = server.scheduleJob(new JobConfig("Sample", "1.0", "example job", call), interactor);
@@ -88,10 +94,16 @@ namespace Example
                 {
                     Console.WriteLine(listed);
                 }
+
+                server.downloadStorageFileToLocalFile("example/input/data.txt", output);
+                Console.WriteLine("downloaded " + output + ", equal to the upload: "
+                    + (System.IO.File.ReadAllText(output) == System.IO.File.ReadAllText(input)));
             }
             finally
             {
                 server.closeConnection();
+                System.IO.File.Delete(input);
+                System.IO.File.Delete(output);
             }
         }
 

@@ -10,14 +10,21 @@ namespace com.bravoza.pro.api.Tests
 {
     /// <summary>
     /// Base of the tests of the client API as a caller uses it, against the job-server stand-in
-    /// (stubs/proserver) started on a free loopback port for the fixture; a job runs one second
-    /// there. Each test has a connection of its own.
+    /// (stubs/proserver) started on free loopback ports for the fixture; a job runs one second
+    /// there. Each fixture runs once connected over tcp:// and once over the ws:// tunnel; each
+    /// test has a connection of its own.
     /// </summary>
     class JobServerTest
     {
+        private readonly string m_Scheme;
         private Process m_Server;
         protected string m_Endpoint;
         protected Server m_Connection;
+
+        protected JobServerTest(string scheme)
+        {
+            m_Scheme = scheme;
+        }
 
         internal static int freePort()
         {
@@ -31,13 +38,17 @@ namespace com.bravoza.pro.api.Tests
         [OneTimeSetUp]
         public void startServer()
         {
-            m_Endpoint = "tcp://127.0.0.1:" + freePort();
-            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "proserver"), m_Endpoint + " --run-ms 1000");
+            string tcp = "tcp://127.0.0.1:" + freePort();
+            string ws = "ws://127.0.0.1:" + freePort();
+            m_Endpoint = m_Scheme == "ws" ? ws : tcp;
+            ProcessStartInfo info = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "proserver"), tcp + " " + ws + " --run-ms 1000");
             info.RedirectStandardInput = true;
             info.RedirectStandardOutput = true;
             info.UseShellExecute = false;
             m_Server = Process.Start(info);
+            // The stand-in writes a line once it listens, and another once the tunnel is up.
             StringAssert.Contains("listening", m_Server.StandardOutput.ReadLine());
+            StringAssert.Contains("tunnel", m_Server.StandardOutput.ReadLine());
         }
 
         [OneTimeTearDown]
@@ -59,13 +70,18 @@ namespace com.bravoza.pro.api.Tests
         [TearDown]
         public void disconnect()
         {
-            m_Connection.closeConnection();
+            m_Connection?.closeConnection();
         }
     }
 
-    [TestFixture]
+    [TestFixture("tcp")]
+    [TestFixture("ws")]
     class ServerTests : JobServerTest
     {
+        public ServerTests(string scheme) : base(scheme)
+        {
+        }
+
         private static JobConfig config(string description)
         {
             return new JobConfig("Planning", "2.1", description,

@@ -4,9 +4,14 @@ using NUnit.Framework;
 
 namespace com.bravoza.pro.api.Tests
 {
-    [TestFixture]
+    [TestFixture("tcp")]
+    [TestFixture("ws")]
     class StorageTests : JobServerTest
     {
+        public StorageTests(string scheme) : base(scheme)
+        {
+        }
+
         private string m_Folder;
 
         [SetUp]

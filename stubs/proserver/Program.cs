@@ -1,12 +1,13 @@
 // Stand-in for the job server (not the server itself): a console program serving the four
 // services of the client API of 005 through armi4net.
-//   proserver tcp://127.0.0.1:PORT [--run-ms MS]
-// A job runs MS milliseconds (default 500). It stops on SIGTERM, Ctrl-C or a line "quit" on
-// redirected input.
+//   proserver tcp://127.0.0.1:PORT [ws://127.0.0.1:PORT] [--run-ms MS]
+// With a ws:// address it also serves the websocket tunnel there. A job runs MS milliseconds
+// (default 500). It stops on SIGTERM, Ctrl-C or a line "quit" on redirected input.
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using armi4net;
+using WebSocketSharp.Server;
 
 namespace JobServerStandIn
 {
@@ -17,7 +18,7 @@ namespace JobServerStandIn
             string uri = Array.Find(args, a => a.StartsWith("tcp://"));
             if (uri == null)
             {
-                Console.Error.WriteLine("usage: proserver tcp://HOST:PORT [--run-ms MS]");
+                Console.Error.WriteLine("usage: proserver tcp://HOST:PORT [ws://HOST:PORT] [--run-ms MS]");
                 return 2;
             }
             int at = Array.IndexOf(args, "--run-ms");
@@ -33,7 +34,18 @@ namespace JobServerStandIn
                 register(core, "API-StorageService-1.0", new StorageService());
                 IConnectionService service = core.startListenService(uri);
                 Console.WriteLine("job server stand-in listening on " + service.LocalURI);
+                WebSocketServer tunnel = null;
+                string wsUri = Array.Find(args, a => a.StartsWith("ws://"));
+                if (wsUri != null)
+                {
+                    Uri backend = new Uri(service.LocalURI);
+                    tunnel = new WebSocketServer(wsUri);
+                    tunnel.AddWebSocketService(TunnelBridge.Path, () => new TunnelBridge(backend.Host, backend.Port));
+                    tunnel.Start();
+                    Console.WriteLine("job server stand-in tunnel on " + wsUri + TunnelBridge.Path);
+                }
                 waitForStop();
+                tunnel?.Stop();
                 return 0;
             }
             finally
