@@ -112,7 +112,7 @@ namespace armi4net.Implementation
 
         if (logger.IsDebugEnabled) logger.Debug("Creating and starting the SelectReactor");
         // The reactor must be running before the TCP transport is created on top of it.
-        tmpImpl.m_SelectReactor = new SelectReactor(20) ;
+        tmpImpl.m_SelectReactor = new SelectReactor(20000) ;
         tmpImpl.m_SelectReactor.startProcessing();
 
         if (logger.IsDebugEnabled) logger.Debug("Creating and registering TCP Transport protocol");
