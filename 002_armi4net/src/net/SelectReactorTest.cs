@@ -29,7 +29,7 @@ namespace armi4net.net
 		[Test]
 		public void testListenServiceStartStop()
 		{
-			URI uri = new URI("tcp://localhost:3421");
+			URI uri = new URI("tcp://127.0.0.1:3421");
 			SelectReactor reactor = new SelectReactor();
 			reactor.startProcessing();
 			MockListenService mockListenService = new MockListenService();
@@ -47,7 +47,7 @@ namespace armi4net.net
 		[Test]
 		public void testListenServiceStartStopWithAccept()
 		{
-			URI uri = new URI("tcp://localhost:3421");
+			URI uri = new URI("tcp://127.0.0.1:3421");
 			for (int i = 0; i < 2; i++)
 			{
 				SelectReactor reactor = new SelectReactor();

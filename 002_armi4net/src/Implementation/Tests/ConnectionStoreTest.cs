@@ -113,7 +113,7 @@ namespace armi4net.Implementation.Tests
 
 			ConnectionStore cs1 = createConnectionStore();
 			registerAll(cs1);
-			ConnectionService service = cs1.startListenService("tcp://localhost/", "");
+			ConnectionService service = cs1.startListenService("tcp://127.0.0.1/", "");
 			Assert.IsNotNull(service);
 			// Connects to the URI the service actually bound to, not the one it was asked for.
 			string uriOfService = service.LocalURI;

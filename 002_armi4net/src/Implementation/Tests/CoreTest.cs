@@ -215,7 +215,7 @@ namespace armi4net.Implementation.Tests
 		public void testHelloWorld()
 		{
       Core armiCoreSrv = this.createEngine();
-      IConnectionService svc = armiCoreSrv.startListenService("tcp:///");
+      IConnectionService svc = armiCoreSrv.startListenService("tcp://127.0.0.1/");
 
       Core armiCoreClt = this.createEngine();
       testHelloWorldHelper(armiCoreSrv, svc, armiCoreClt, null, null);
@@ -225,7 +225,7 @@ namespace armi4net.Implementation.Tests
 		public void testHelloWorldColocated()
 		{
 			Core armiCoreSrv = this.createEngine();
-			IConnectionService svc = armiCoreSrv.startListenService("tcp:///");
+			IConnectionService svc = armiCoreSrv.startListenService("tcp://127.0.0.1/");
 
             // The same core acts as server and client, so the call goes through its own listen
             // service.
@@ -237,7 +237,7 @@ namespace armi4net.Implementation.Tests
 		public void testObjectStore()
 		{
       Core armiCoreSrv = this.createEngine();
-      IConnectionService svc = armiCoreSrv.startListenService("tcp:///");
+      IConnectionService svc = armiCoreSrv.startListenService("tcp://127.0.0.1/");
 
       Core armiCoreClt = this.createEngine();
       testHelloWorldHelper(armiCoreSrv, svc, armiCoreClt, "PietjePuk", null);
@@ -247,7 +247,7 @@ namespace armi4net.Implementation.Tests
 		public void testHelloWorldForward()
 		{
       Core armiCoreSrv = this.createEngine();
-      IConnectionService svcSrv = armiCoreSrv.startListenService("tcp:///");
+      IConnectionService svcSrv = armiCoreSrv.startListenService("tcp://127.0.0.1/");
 
       Core armiCoreClt = this.createEngine();
       string strResourceExpected = "/HatseFlats";
@@ -255,7 +255,7 @@ namespace armi4net.Implementation.Tests
       // the requested path reached the resolver unchanged.
       RedirectResourceResolver resourceResolverRedirect = new RedirectResourceResolver( svcSrv.LocalURI ); 
       Core armiCoreRedirect = this.createEngine( resourceResolverRedirect );
-		    IConnectionService svcRedirect = armiCoreRedirect.startListenService("tcp:///");
+		    IConnectionService svcRedirect = armiCoreRedirect.startListenService("tcp://127.0.0.1/");
       testHelloWorldHelper(armiCoreSrv, svcRedirect, armiCoreClt, null, strResourceExpected );
       Assert.AreEqual(strResourceExpected, resourceResolverRedirect.m_strRequestedResource );
 		}
@@ -265,7 +265,7 @@ namespace armi4net.Implementation.Tests
 		{
       RedirectResourceResolver resourceResolver = new RedirectResourceResolver( null ); 
       Core armiCoreSrv = this.createEngine( resourceResolver );
-		  IConnectionService svc = armiCoreSrv.startListenService("tcp:///");
+		  IConnectionService svc = armiCoreSrv.startListenService("tcp://127.0.0.1/");
 
       Core armiClt = this.createEngine();
       try
