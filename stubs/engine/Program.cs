@@ -6,8 +6,6 @@
 // stand-in stops on SIGTERM, Ctrl-C or a line "quit" on redirected input, telling its sessions.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Threading;
 using armi4net;
 using Bravoza.core;
 using log4net.Config;
@@ -77,26 +75,7 @@ namespace EngineStandIn
             IConnectionService service = core.startListenService(uri);
             Console.WriteLine("engine stand-in listening on " + service.LocalURI);
 
-            ManualResetEvent stop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); }))
-            {
-                if (Console.IsInputRedirected)
-                {
-                    new Thread(() =>
-                    {
-                        string line;
-                        while ((line = Console.In.ReadLine()) != null && line.Trim() != "quit")
-                        {
-                        }
-                        if (line != null)
-                        {
-                            stop.Set();
-                        }
-                    }) { IsBackground = true }.Start();
-                }
-                stop.WaitOne();
-            }
+            StandIns.StopSignal.waitForStop();
             server.shutdown();
         }
 

@@ -4,8 +4,6 @@
 // With a ws:// address it also serves the websocket tunnel there. A job runs MS milliseconds
 // (default 500). It stops on SIGTERM, Ctrl-C or a line "quit" on redirected input.
 using System;
-using System.Runtime.InteropServices;
-using System.Threading;
 using armi4net;
 using WebSocketSharp.Server;
 
@@ -44,7 +42,7 @@ namespace JobServerStandIn
                     tunnel.Start();
                     Console.WriteLine("job server stand-in tunnel on " + wsUri + TunnelBridge.Path);
                 }
-                waitForStop();
+                StandIns.StopSignal.waitForStop();
                 tunnel?.Stop();
                 return 0;
             }
@@ -58,30 +56,6 @@ namespace JobServerStandIn
         {
             core.activate(service);
             core.getObjectRegistrar().registerObject(name, service);
-        }
-
-        private static void waitForStop()
-        {
-            ManualResetEvent stop = new ManualResetEvent(false);
-            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
-            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => { context.Cancel = true; stop.Set(); }))
-            {
-                if (Console.IsInputRedirected)
-                {
-                    new Thread(() =>
-                    {
-                        string line;
-                        while ((line = Console.In.ReadLine()) != null && line.Trim() != "quit")
-                        {
-                        }
-                        if (line != null)
-                        {
-                            stop.Set();
-                        }
-                    }) { IsBackground = true }.Start();
-                }
-                stop.WaitOne();
-            }
         }
     }
 }

@@ -81,4 +81,22 @@ namespace Bravoza.EndToEnd
             }
         }
     }
+
+    /// <summary>A test with a session on a child engine of its own, opened before and closed after it.</summary>
+    class SessionTest : EngineTest
+    {
+        protected ISession m_Session;
+
+        [SetUp]
+        public void open()
+        {
+            m_Session = openChild();
+        }
+
+        [TearDown]
+        public void close()
+        {
+            m_Session.close();
+        }
+    }
 }

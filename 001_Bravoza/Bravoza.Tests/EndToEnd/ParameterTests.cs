@@ -5,22 +5,8 @@ using NUnit.Framework;
 namespace Bravoza.EndToEnd
 {
     [TestFixture]
-    class ParameterTests : EngineTest
+    class ParameterTests : SessionTest
     {
-        private ISession m_Session;
-
-        [SetUp]
-        public void open()
-        {
-            m_Session = openChild();
-        }
-
-        [TearDown]
-        public void close()
-        {
-            m_Session.close();
-        }
-
         /// <summary>Every tuple the iterator gives, as "label,label=value".</summary>
         private static List<string> entries(IDataView data, IIterator it)
         {

@@ -4,22 +4,8 @@ using NUnit.Framework;
 namespace Bravoza.EndToEnd
 {
     [TestFixture]
-    class ProcedureTests : EngineTest
+    class ProcedureTests : SessionTest
     {
-        private ISession m_Session;
-
-        [SetUp]
-        public void open()
-        {
-            m_Session = openChild();
-        }
-
-        [TearDown]
-        public void close()
-        {
-            m_Session.close();
-        }
-
         [Test]
         public void testRunWithArguments()
         {

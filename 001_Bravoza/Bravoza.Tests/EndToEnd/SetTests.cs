@@ -4,22 +4,8 @@ using NUnit.Framework;
 namespace Bravoza.EndToEnd
 {
     [TestFixture]
-    class SetTests : EngineTest
+    class SetTests : SessionTest
     {
-        private ISession m_Session;
-
-        [SetUp]
-        public void open()
-        {
-            m_Session = openChild();
-        }
-
-        [TearDown]
-        public void close()
-        {
-            m_Session.close();
-        }
-
         private static List<string> labels(ISetData set)
         {
             List<string> result = new List<string>();
