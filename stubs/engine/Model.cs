@@ -113,15 +113,6 @@ namespace EngineStandIn
             return Space.find(label);
         }
 
-        internal string labelOf(int elnr)
-        {
-            if (IsInteger)
-            {
-                return (elnr - IntegerOffset).ToString(CultureInfo.InvariantCulture);
-            }
-            return (elnr > 0 && elnr < Space.Labels.Count) ? Space.Labels[elnr] : "";
-        }
-
         internal IEnumerable<SetItem> andAncestors()
         {
             for (SetItem set = this; set != null && !set.IsIntegersRoot; set = set.Parent)

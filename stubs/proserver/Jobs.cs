@@ -30,7 +30,6 @@ namespace JobServerStandIn
         internal DateTime Started;
         /// <summary>The main procedure call, the first the client sends to the worker queue.</summary>
         internal ClientRequest Main;
-        internal bool Interrupted;
     }
 
     internal class Connection
