@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using NUnit.Framework;
 
 namespace com.bravoza.pro.api.Tests
@@ -17,7 +18,7 @@ namespace com.bravoza.pro.api.Tests
     class JobServerTest
     {
         private readonly string m_Scheme;
-        private Process m_Server;
+        protected Process m_Server;
         protected string m_Endpoint;
         protected Server m_Connection;
 
@@ -54,6 +55,10 @@ namespace com.bravoza.pro.api.Tests
         [OneTimeTearDown]
         public void stopServer()
         {
+            if (m_Server.HasExited)
+            {
+                return;
+            }
             m_Server.StandardInput.WriteLine("quit");
             if (!m_Server.WaitForExit(20000))
             {
@@ -82,7 +87,7 @@ namespace com.bravoza.pro.api.Tests
         {
         }
 
-        private static JobConfig config(string description)
+        internal static JobConfig config(string description)
         {
             return new JobConfig("Planning", "2.1", description,
                 new ProcedureCall("Solve", new Parameter(2.5), new StringParameter("fast")));
@@ -169,6 +174,34 @@ namespace com.bravoza.pro.api.Tests
         {
             Assert.Throws<RuntimeException>(() =>
                 Server.createConnection(new ServerConfig("ann", "secret", "test", "tcp://127.0.0.1:" + freePort())));
+        }
+    }
+
+    [TestFixture("tcp")]
+    [TestFixture("ws")]
+    class ConnectionLostTests : JobServerTest
+    {
+        public ConnectionLostTests(string scheme) : base(scheme)
+        {
+        }
+
+        [Test]
+        public void testServerGoneMidJob()
+        {
+            JobInteractor interactor = new JobInteractor(100);
+            m_Connection.scheduleJob(ServerTests.config("lost"), interactor);
+            Assert.AreEqual(InteractiveJobEvent.ProcedureCall, interactor.waitForEvent(TimeSpan.FromSeconds(20)));
+            m_Server.Kill();
+            m_Server.WaitForExit();
+            // Time for the client to see the connection close; a ping sent before that gets no
+            // answer and counts as lost only after the invocation timeout.
+            System.Threading.Thread.Sleep(500);
+
+            // The interactor trusts a check of the connection for a minute; let that minute pass.
+            typeof(JobInteractor).GetField("lastTimeConnected", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(interactor, DateTime.MinValue);
+            Assert.AreEqual(InteractiveJobEvent.Error, interactor.waitForEvent(TimeSpan.FromSeconds(20)));
+            Assert.AreEqual("Connection lost", interactor.firstIncomingError());
         }
     }
 }

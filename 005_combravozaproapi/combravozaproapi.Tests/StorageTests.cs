@@ -39,8 +39,8 @@ namespace com.bravoza.pro.api.Tests
         [Test]
         public void testUploadDownloadAndDelete()
         {
-            // Larger than the 1 MiB chunk in which the client downloads.
-            string large = localFile("large.bin", 1024 * 1024 + 4321);
+            // Larger than the socket buffers and the 1 MiB chunk in which the client downloads.
+            string large = localFile("large.bin", 8 * 1024 * 1024 + 4321);
             m_Connection.uploadLocalFileToStorage(large, "projects/demo/input/large.bin");
             string back = Path.Combine(m_Folder, "back.bin");
             m_Connection.downloadStorageFileToLocalFile("projects/demo/input/large.bin", back);

@@ -84,8 +84,8 @@ namespace Bravoza.EndToEnd
             IScalarData rate = session.openScalar("Rate");
             stopEngine(engine);
 
-            // The broken connection reaches the caller as the SDK's own exception.
-            Assert.Catch<BravozaException>(() => rate.setValue(2.0));
+            // The broken connection reaches the caller as the SDK's communication error.
+            Assert.Catch<BravozaCommunicationException>(() => rate.setValue(2.0));
             // Closing still releases the session, and reports that the engine was not reached.
             Assert.Catch<BravozaException>(() => session.close());
         }

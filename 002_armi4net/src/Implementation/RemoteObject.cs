@@ -25,15 +25,21 @@ namespace armi4net.Implementation {
 
 	// IRemoteObject
     public IRemoteRequest createRequest(int methodId, ICompletionHandler completionHandler, int nTimeoutMs) {
+        PacketFactory packetFactory = m_Connection.PacketFactory;
+        if (packetFactory == null) {
+            // The connection has closed (its pointers are cleared): the call fails as one that
+            // gets no answer.
+            throw new TimeOutException("connection closed");
+        }
         if (completionHandler == null) {
             // A null handler makes a notify request, and no completion handler is registered in
             // the packet factory.
-            return new RemoteNotifyRequest(m_Connection.PacketFactory.createRequestPacket(m_LocalObjectID, methodId, null), m_Connection);
+            return new RemoteNotifyRequest(packetFactory.createRequestPacket(m_LocalObjectID, methodId, null), m_Connection);
         } else {
             RemoteInvocationCompletionHandler rich = new RemoteInvocationCompletionHandler();
             // The handler is stored in the factory map now; if the request is never executed, its
             // entry stays until the factory is cleared.
-            IPacket packet = m_Connection.PacketFactory.createRequestPacket(m_LocalObjectID, methodId, rich);
+            IPacket packet = packetFactory.createRequestPacket(m_LocalObjectID, methodId, rich);
 
             if (nTimeoutMs == _defaultTimeOut) {
                 nTimeoutMs = m_Connection.Core.getConfig().InvocationTimeout;

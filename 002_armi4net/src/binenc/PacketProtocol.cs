@@ -67,7 +67,7 @@ namespace armi4net.binenc
             // The stored bytes are wrapped directly as the only buffer, with no header in front.
             // The list is cleared before destroy, so the caller's array is not handed back to a
             // pool.
-            Packet packet = new Packet(null, m_AnyIO, null, Packet.Receiving);
+            Packet packet = new Packet(null, m_AnyIO, m_ByteBufferPool, Packet.Receiving);
             packet.m_ByteBufferList.Add(new ByteBuffer(arrayBytes));
             IPacketExtractor extractor = (IPacketExtractor)packet.PacketExtractor;
             record.extractSelf(extractor);

@@ -170,8 +170,18 @@ namespace armi4net.tcp
             if ((activatedEvents & SelectEvent.Read) != 0)
             {
                 // Peek leaves the byte in the socket for onRead. A result of 0 on a readable
-                // socket means the peer closed the connection.
-                if (m_Socket.Receive(m_PeekArray, SocketFlags.Peek) > 0)
+                // socket means the peer closed the connection; a reset one throws.
+                int peeked;
+                try
+                {
+                    peeked = m_Socket.Receive(m_PeekArray, SocketFlags.Peek);
+                }
+                catch (SocketException)
+                {
+                    m_ChannelHandler.onError();
+                    return false;
+                }
+                if (peeked > 0)
                 {
                     m_ChannelHandler.onRead(this);
                 }
@@ -212,9 +222,9 @@ namespace armi4net.tcp
             catch (System.Net.Sockets.SocketException e)
             {
                 int errorCode = e.ErrorCode;
-                // 10035 is WSAEWOULDBLOCK: on a non-blocking socket no data is ready yet, so 0 is
+                // WouldBlock (WSAEWOULDBLOCK, EAGAIN): on a non-blocking socket no data is ready yet, so 0 is
                 // returned instead of an error.
-                if (errorCode == 10035)
+                if (e.SocketErrorCode == SocketError.WouldBlock)
                 {
                     // WSAEWOULDBLOCK
                     if (logger.IsDebugEnabled)
@@ -258,7 +268,7 @@ namespace armi4net.tcp
             catch (System.Net.Sockets.SocketException e)
             {
                 int errorCode = e.ErrorCode;
-                if (errorCode == 10035)
+                if (e.SocketErrorCode == SocketError.WouldBlock)
                 {
                     // WSAEWOULDBLOCK
                     if (logger.IsDebugEnabled)
@@ -309,7 +319,7 @@ namespace armi4net.tcp
             catch (System.Net.Sockets.SocketException e)
             {
                 int errorCode = e.ErrorCode;
-                if (errorCode == 10035)
+                if (e.SocketErrorCode == SocketError.WouldBlock)
                 {
                     // WSAEWOULDBLOCK
                     if (logger.IsDebugEnabled)
@@ -351,7 +361,7 @@ namespace armi4net.tcp
             catch (System.Net.Sockets.SocketException e)
             {
                 int errorCode = e.ErrorCode;
-                if (errorCode == 10035)
+                if (e.SocketErrorCode == SocketError.WouldBlock)
                 {
                     // WSAEWOULDBLOCK
                     if (logger.IsDebugEnabled)

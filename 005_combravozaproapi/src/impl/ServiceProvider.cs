@@ -136,7 +136,7 @@ namespace com.bravoza.pro.api.impl
             {
                 throw new RuntimeException( "Could not startSession with '{" + proSession + "}':", e );
             }
-            catch (TimeoutException e)
+            catch (TimeOutException e)
             {
                 throw new RuntimeException( "Could not startSession with '{" + proSession + "}':", e);
             }
@@ -259,7 +259,7 @@ namespace com.bravoza.pro.api.impl
         {
             try
             {
-                // Any failure other than UserException or TimeoutException propagates. If no
+                // Any failure other than UserException or TimeOutException propagates. If no
                 // connection is open, this throws a null reference rather than returning false.
                 serviceHolder.sessionManagerService.heartbeat();
                 return true;
@@ -268,7 +268,7 @@ namespace com.bravoza.pro.api.impl
             {
                 return false;
             }
-            catch (TimeoutException)
+            catch (TimeOutException)
             {
                 return false;
             }

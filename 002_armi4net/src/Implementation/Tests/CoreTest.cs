@@ -244,6 +244,42 @@ namespace armi4net.Implementation.Tests
 		}
 
 		[Test]
+		public void testHeartbeatConnectionGone()
+		{
+      Core armiCoreSrv = this.createEngine();
+      IConnectionService svc = armiCoreSrv.startListenService("tcp://127.0.0.1/");
+      HelloServerImpl helloServerImpl = new HelloServerImpl("out");
+      armiCoreSrv.activate(helloServerImpl);
+
+      Core armiCoreClt = this.createEngine();
+      armiCoreClt.getConfig().HeartbeatPollDelay = invocationTimeout;
+      IRemoteObject remoteObject = armiCoreClt.uri2object(svc.LocalURI + "?" + helloServerImpl.getLocalObjectId());
+      MockHeartbeatMonitorCallback callback = new MockHeartbeatMonitorCallback();
+      armiCoreClt.addHeartbeatMonitor(helloServerImpl, remoteObject, callback);
+      callback.awaitEventCount(1);
+      Assert.AreEqual(1, callback.m_vectorSuccess.Count);
+
+      // The server goes away: its connection closes, and the next ping is reported failed.
+      armiCoreSrv.shutdown();
+      m_arrayCore.Remove(armiCoreSrv);
+      callback.awaitEventCount(callback.m_vectorSuccess.Count + 1, 5000);
+      Assert.AreEqual(1, callback.m_vectorFail.Count);
+		}
+
+		[TestCase("binary")]
+		[TestCase("json")]
+		public void testRecordStoreLoad(string strPacketProtocol)
+		{
+      Core armiCore = this.createEngine();
+      armi4net.binenc.Test.MockRecord stored = new armi4net.binenc.Test.MockRecord(117, 12345, -332343421, 1244554344523234345L);
+      byte[] arrayBytes;
+      armiCore.storeRecord(stored, out arrayBytes, strPacketProtocol);
+      armi4net.binenc.Test.MockRecord loaded = new armi4net.binenc.Test.MockRecord();
+      armiCore.loadRecord(loaded, arrayBytes, strPacketProtocol);
+      Assert.AreEqual(stored, loaded);
+		}
+
+		[Test]
 		public void testHelloWorldForward()
 		{
       Core armiCoreSrv = this.createEngine();
