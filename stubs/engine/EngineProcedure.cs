@@ -1,6 +1,6 @@
 // Stand-in for the modelling engine (not the engine itself): a procedure declared in the project
-// file. A run computes nothing: after the declared delay it answers with the declared result,
-// unless it is cancelled first.
+// file. A run computes nothing: it reports the declared message to the session, and after the
+// declared delay it answers with the declared result, unless it is cancelled first.
 using System.Threading;
 using rapi4net.RAPI;
 
@@ -47,6 +47,10 @@ namespace EngineStandIn
 
         private void finish(int requestNr)
         {
+            if (m_Procedure.Message != null)
+            {
+                m_Session.report(m_Procedure.Message);
+            }
             bool cancelled;
             lock (m_Lock)
             {

@@ -52,6 +52,7 @@ namespace EngineStandIn
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>Message codes of the SDK (BravozaMessageCode).</summary>
+        internal const int Info = 1;
         internal const int InvalidUse = 3;
         internal const int Runtime = 4;
 
@@ -73,6 +74,14 @@ namespace EngineStandIn
         {
             status.flags = 1;
             status.messages.Add(new StatusMessage { code = code, message = message });
+        }
+
+        /// <summary>Tells the client something outside of any call: an info message.</summary>
+        internal void report(string message)
+        {
+            Status status = new Status();
+            status.messages.Add(new StatusMessage { code = Info, message = message });
+            m_CallBack.onStatusMessage(status);
         }
 
         /// <summary>Activates an object handed to the client, so that it can be called; close deactivates it.</summary>

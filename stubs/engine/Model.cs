@@ -8,7 +8,7 @@
 //   set NAME in SET : LABEL ...                   a subset; a subset of Integers holds integers
 //   scalar TYPE NAME [in SET] = VALUE             TYPE: double, int, string or element
 //   parameter TYPE NAME(SET,...) [in SET] : LABEL,...=VALUE ...
-//   procedure NAME(DATA,...) = RESULT [delay MS]
+//   procedure NAME(DATA,...) = RESULT [delay MS] [message TEXT]   a run reports TEXT to the session
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -187,6 +187,7 @@ namespace EngineStandIn
         internal Item[] Arguments;
         internal int Result;
         internal int DelayMs;
+        internal string Message;
     }
 
     internal class Model
@@ -410,10 +411,15 @@ namespace EngineStandIn
             proc.Arguments = args.ToArray();
             expect(words, at++, "=");
             proc.Result = int.Parse(words[at++], CultureInfo.InvariantCulture);
+            if (at < words.Count && words[at] == "delay")
+            {
+                proc.DelayMs = int.Parse(words[at + 1], CultureInfo.InvariantCulture);
+                at += 2;
+            }
             if (at < words.Count)
             {
-                expect(words, at++, "delay");
-                proc.DelayMs = int.Parse(words[at], CultureInfo.InvariantCulture);
+                expect(words, at, "message");
+                proc.Message = words[at + 1];
             }
             Procedures.Add(proc.Name, proc);
         }

@@ -41,6 +41,26 @@ namespace Bravoza.EndToEnd
         }
 
         [Test]
+        public void testEngineStatusMessageReachesTheCallBack()
+        {
+            ISession session = openChild();
+            try
+            {
+                Collector collector = new Collector();
+                session.setCallBack(collector);
+                Assert.AreEqual(0, session.openProcedure("Report").run(new IData[0]));
+                // The engine pushes the message outside of any call, so it may arrive after the run.
+                Assert.That(() => collector.m_Messages.Count, Is.EqualTo(1).After(5000, 50));
+                Assert.AreEqual(BravozaMessageCode.AM_Info, collector.m_Messages[0].Code);
+                StringAssert.Contains("halfway there", collector.m_Messages[0].Message);
+            }
+            finally
+            {
+                session.close();
+            }
+        }
+
+        [Test]
         public void testEngineErrorWithoutCallBackThrows()
         {
             ISession session = openChild();

@@ -240,7 +240,7 @@ namespace Bravoza.core
          * Copy messages received from server to local BravozaMessage list
          * and throw them.
          */
-        private void handleStatus(Status status)
+        internal void handleStatus(Status status)
         {
             if(tracer.IsDebugEnabled)
             {

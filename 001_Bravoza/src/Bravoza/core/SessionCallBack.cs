@@ -4,7 +4,7 @@ using rapi4net.RAPI;
 namespace Bravoza.core
 {
 	/// <summary>
-	/// Passes server shutdown on to the session.
+	/// Passes server shutdown on to the session, and the engine's status messages to the user's callback.
 	/// </summary>
 	internal sealed class SessionCallBack:SessionCallbackSkeleton
 	{
@@ -17,7 +17,15 @@ namespace Bravoza.core
 
 		public override void onStatusMessage(Status status)
 		{
-			throw new NotImplementedException("public override void  onStatusMessage(Status status)");
+			// A message the engine pushes outside of any call goes to the user's callback.
+			try
+			{
+				m_Session.m_ErrorHandler.handleStatus(status);
+			}
+			catch (InternalException ie)
+			{
+				m_Session.m_ErrorHandler.handleException(ie);
+			}
 		}
 
 		public override void serverShutdown()
