@@ -82,7 +82,9 @@ namespace Bravoza.EndToEnd
         public void testSetValuesOverTheWholeDomain()
         {
             IMultiDimData population = m_Session.openMultiDim("Population");
+            Assert.AreEqual(2, population.Cardinality);
             population.setValues(1, 2, 3, 4);
+            Assert.AreEqual(4, population.Cardinality);
             m_Session.updateData();
             CollectionAssert.AreEqual(new[] { "Amsterdam=1", "Rotterdam=2", "Utrecht=3", "Eindhoven=4" }, entries(population, population.createIterator()));
             population.setValuesCMO(5, 6, 7, 8);

@@ -1171,6 +1171,7 @@ namespace Bravoza.core
                 }
             }
             waitforFlusherToFinish();
+            onChanged(-1);
             // This view becomes the flusher so that later reads wait for the bulk write to finish.
             m_CurrentFlusher = view.m_DataCallBack; // Become the current one after setValues.
         }
