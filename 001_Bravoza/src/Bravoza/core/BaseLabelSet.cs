@@ -182,9 +182,9 @@ namespace Bravoza.core
                 if (!checkInSetForWrite(getStoredElement()))
                 {
                     m_ElementSpace.signalInsert();
-                    // This tests "> 0", while add(IElement) tests ">= 0". Element number 0 takes
-                    // the temporary path here.
-                    if (getStoredElement() > 0)
+                    // This tests ">= 0", as add(IElement) does. Element number 0 takes the real
+                    // path here.
+                    if (getStoredElement() >= 0)
                         addRealElement();
                     else
                         addTempElement();
