@@ -256,6 +256,7 @@ namespace Bravoza.core
             m_reservedsizeReal = 0;
             m_reservedsizeTemp = 0;
             m_MyDeleteElements.Clear();
+            m_reservedDelete = 0;
             m_lastStepDel = START_STEP;
             m_lastStepReal = START_STEP;
             m_lastStepTemp = START_STEP;
@@ -449,8 +450,8 @@ namespace Bravoza.core
         /// <summary>
         /// Sends the real inserts in batches, using MaxTransmitSize/4 element ids per batch.
         /// clearFirst only applies to the first batch. The return value is the number of batches
-        /// sent. Example: with a MaxTransmitSize of 400 and 250 true entries, batches of 101, 101
-        /// and 48 are sent and 3 is returned.
+        /// sent. Example: with a MaxTransmitSize of 400 and 250 true entries, batches of 100, 100
+        /// and 50 are sent and 3 is returned.
         /// </summary>
         internal int flushInserts(int requestNr, bool clearFirst, DateTime? timeout = null)
         {
@@ -467,9 +468,9 @@ namespace Bravoza.core
                 {
                     elemes.Add(k.Key);
                 }
-                // The batch is sent once it holds more than bufmax ids, so each batch carries
-                // bufmax+1 ids.
-                if (elemes.Count > bufmax)
+                // The batch is sent once it holds bufmax ids, so each batch carries
+                // at most bufmax ids.
+                if (elemes.Count >= bufmax)
                 {
                     ret++;
                     m_Session.increaseActiveFlushCount(timeout);
