@@ -193,7 +193,7 @@ namespace Bravoza.core
         public override int cyclicNextElNr()
         {
             m_CurrentPosition++;
-            if (m_CurrentPosition == m_Elements.Count)
+            if (m_CurrentPosition >= m_Elements.Count)
             {
                 m_CurrentPosition = -1;
                 return 0;
