@@ -79,16 +79,21 @@ namespace Bravoza.core
                 // This reserves buffer space from the session, and that space has to go back
                 // through returnBufferSize.
                 SetValuesInfo svInfo = setValuesPrepare(val.Length);
-                FullDomainWriterDoubleToDouble handler = new FullDomainWriterDoubleToDouble(val);
-                handler.init(m_LogName, m_IndexDomains, val.Length, 
-                    svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr, 
-                    m_ErrorHandler, m_Admin);
-                // This is the RMO write order. The CMO overloads below differ only in calling
-                // doSetValuesCMO.
-                handler.doSetValuesRMO();
-                // This is reached only when the write succeeds. If an InternalException is thrown,
-                // the reserved size is not returned on this path.
-                m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterDoubleToDouble handler = new FullDomainWriterDoubleToDouble(val);
+                    handler.init(m_LogName, m_IndexDomains, val.Length, 
+                        svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr, 
+                        m_ErrorHandler, m_Admin);
+                    // This is the RMO write order. The CMO overloads below differ only in calling
+                    // doSetValuesCMO.
+                    handler.doSetValuesRMO();
+                }
+                finally
+                {
+                    // The reserved size is returned whether the write succeeds or throws.
+                    m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                }
             }
             catch (InternalException ie)
             {
@@ -105,12 +110,18 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo svInfo = setValuesPrepare(val.Length);
-                FullDomainWriterIntToDouble handler = new FullDomainWriterIntToDouble(val);
-                handler.init(m_LogName, m_IndexDomains, val.Length,
-                    svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
-                    m_ErrorHandler, m_Admin);
-                handler.doSetValuesRMO();
-                m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterIntToDouble handler = new FullDomainWriterIntToDouble(val);
+                    handler.init(m_LogName, m_IndexDomains, val.Length,
+                        svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
+                        m_ErrorHandler, m_Admin);
+                    handler.doSetValuesRMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                }
             }
             catch (InternalException ie)
             {
@@ -127,12 +138,18 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo svInfo = setValuesPrepare(val.Length);
-                FullDomainWriterDoubleToDouble handler = new FullDomainWriterDoubleToDouble(val);
-                handler.init(m_LogName, m_IndexDomains, val.Length,
-                    svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
-                    m_ErrorHandler, m_Admin);
-                handler.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterDoubleToDouble handler = new FullDomainWriterDoubleToDouble(val);
+                    handler.init(m_LogName, m_IndexDomains, val.Length,
+                        svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
+                        m_ErrorHandler, m_Admin);
+                    handler.doSetValuesCMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                }
             }
             catch (InternalException ie)
             {
@@ -146,12 +163,18 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo svInfo = setValuesPrepare(val.Length);
-                FullDomainWriterIntToDouble handler = new FullDomainWriterIntToDouble(val);
-                handler.init(m_LogName, m_IndexDomains, val.Length,
-                    svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
-                    m_ErrorHandler, m_Admin);
-                handler.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterIntToDouble handler = new FullDomainWriterIntToDouble(val);
+                    handler.init(m_LogName, m_IndexDomains, val.Length,
+                        svInfo.m_Blocksize, m_Wrapped, svInfo.m_RequestNr,
+                        m_ErrorHandler, m_Admin);
+                    handler.doSetValuesCMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(svInfo.m_ReservedBuffer);
+                }
             }
             catch (InternalException ie)
             {
@@ -287,7 +310,7 @@ namespace Bravoza.core
         }
 
         /// <summary>
-        /// Unlike the double overload, this one does not call errorIfReadOnly itself before
+        /// Like the double overload, this one calls errorIfReadOnly itself before
         /// buffering.
         /// </summary>
         public override void insert(Bravoza.Tuple pos, int value)
@@ -298,6 +321,7 @@ namespace Bravoza.core
             }
             try
             {
+                m_Admin.errorIfReadOnly();
                 insertToMyTuple(pos);
                 m_Admin.prepareForWrite(this);
                 // Every int fits exactly in a double, so 7 is stored as 7.0 with no loss.

@@ -817,6 +817,14 @@ namespace Bravoza.core.tests
             catch (BravozaInvalidUseException)
             {
             }
+            try
+            {
+                p.insert(new Bravoza.Tuple("Cannot", "Write", "Here"), 7);
+                Assert.Fail("expected a throw because data is not writable");
+            }
+            catch (BravozaInvalidUseException)
+            {
+            }
             Assert.IsEmpty(t0.m_TempInserts, @"amount of inserts on T0 after");
 
             // check again with compiled callback
