@@ -102,6 +102,11 @@ namespace Bravoza.EndToEnd
             it.reset();
             CollectionAssert.AreEqual(expected, entries(distance, it));
             CollectionAssert.AreEqual(expected, entries(distance, distance.createIterator(1)));
+
+            // Element values from a subset of the integers are shown by their integer label.
+            IIterator peak = m_Session.openMultiDim("Peak").createIterator();
+            Assert.True(peak.next());
+            StringAssert.EndsWith(": 2025", peak.ToString());
         }
 
         [Test]

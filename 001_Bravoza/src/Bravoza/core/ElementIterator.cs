@@ -275,8 +275,11 @@ namespace Bravoza.core
         ///
         internal override string valueToString()
         {
-            // Uses the String property, so on an integer range this reports an invalid-use error
-            // and returns "".
+            // Uses the Int property on an integer range and the String property otherwise.
+            if (m_Range.getElementSpace().isInteger())
+            {
+                return Int.ToString();
+            }
             return String;
         }
 
