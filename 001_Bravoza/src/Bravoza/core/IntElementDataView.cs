@@ -140,18 +140,21 @@ namespace Bravoza.core
         {
             tracer.DebugFormat("{0} : setValues", m_LogName);
             try {
-                // setValuesPrepare reserves buffer space. It is returned only after a successful
-                // write, so the return is skipped if an exception is thrown.
+                // setValuesPrepare reserves buffer space. It is returned after the write, also
+                // when an exception is thrown.
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                // The writer converts integer labels to element numbers of m_Range, and initRange
-                // must run before writing.
-                FullDomainWriterIntToElNr fdw= new FullDomainWriterIntToElNr(val, m_Range);
-                fdw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr,
-                         m_ErrorHandler,  m_Admin);
-                fdw.initRange();
-                // The values are written in row-major order: the last index changes fastest.
-                fdw.doSetValuesRMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try {
+                    // The writer converts integer labels to element numbers of m_Range, and initRange
+                    // must run before writing.
+                    FullDomainWriterIntToElNr fdw= new FullDomainWriterIntToElNr(val, m_Range);
+                    fdw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr,
+                             m_ErrorHandler,  m_Admin);
+                    fdw.initRange();
+                    // The values are written in row-major order: the last index changes fastest.
+                    fdw.doSetValuesRMO();
+                } finally {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch(InternalException e){
               m_ErrorHandler.handleException(e);
@@ -170,13 +173,16 @@ namespace Bravoza.core
             tracer.DebugFormat("{0} : setValues", m_LogName);
             try {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterIntToElNr fdw = new FullDomainWriterIntToElNr(val, m_Range);
-                fdw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr,
-                         m_ErrorHandler,  m_Admin);
-                fdw.initRange();
-                // The values are written in column-major order: the first index changes fastest.
-                fdw.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try {
+                    FullDomainWriterIntToElNr fdw = new FullDomainWriterIntToElNr(val, m_Range);
+                    fdw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr,
+                             m_ErrorHandler,  m_Admin);
+                    fdw.initRange();
+                    // The values are written in column-major order: the first index changes fastest.
+                    fdw.doSetValuesCMO();
+                } finally {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch(InternalException e){
                 m_ErrorHandler.handleException(e);
