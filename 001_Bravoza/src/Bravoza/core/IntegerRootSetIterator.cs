@@ -127,11 +127,14 @@ namespace Bravoza.core {
             m_CurrentElement = pos + IntegerElementSpace.IE_OFFSET;
             if (m_CurrentElement < IntegerElementSpace.FIRST_ELEM) {
                 m_CurrentElement = IntegerElementSpace.FIRST_ELEM;
+                m_ItStat = IteratorStatus.Running;
                 return true;
             } else {
                 bool result = (m_CurrentElement < IntegerElementSpace.END_ELEM);
                 if (!result) {
                     m_ItStat = IteratorStatus.AtEnd;
+                } else {
+                    m_ItStat = IteratorStatus.Running;
                 }
                 return result;
             }

@@ -67,6 +67,9 @@ namespace Bravoza.core.tests
             // reached by this search.
             it.lowerBoundLabel(1073741820);
             Assert.AreEqual("Integers(at end)", it.ToString());
+            // A search that finds its label positions the iterator again.
+            Assert.True(it.lowerBoundLabel(5));
+            Assert.AreEqual("Integers@5", it.ToString());
             // reset() returns the iterator to before the first element, so one next() again lands
             // on the lowest label.
             it.reset();
