@@ -234,8 +234,9 @@ namespace Bravoza.core
         string s = m_arrayLabels[ ii ];
         if( !"".Equals( s ) )
         {
-          // Add throws if two labels differ only in case under the current culture.
-          m_LabelToElement.Add( s, ii );
+          // Two labels that differ only in case under the current culture map to the first of them.
+          if( !m_LabelToElement.ContainsKey( s ) )
+            m_LabelToElement.Add( s, ii );
         }
       }
     }
