@@ -199,11 +199,9 @@ namespace Bravoza.core
                 m_Tuple.internalClose();
 
             if (m_Filter != null)
-            {
                 m_Filter.close();
-                for (int j=0; j<m_Dimension; ++j)
-                    m_IndexDomains[j].internalClose();
-            }
+            for (int j=0; j<m_Dimension; ++j)
+                m_IndexDomains[j].internalClose();
         }
 
         internal override void setOutOfDate(int dataversion)
@@ -239,11 +237,9 @@ namespace Bravoza.core
                     m_Tuple.internalClose();
 
                 if (m_Filter != null)
-                {
                     m_Filter.close();
-                    for (int j=0; j<m_Dimension; ++j)
-                        m_IndexDomains[j].internalClose();
-                }
+                for (int j=0; j<m_Dimension; ++j)
+                    m_IndexDomains[j].internalClose();
                 m_Parent.removeIterator(this);
             }
             catch (InternalException e)

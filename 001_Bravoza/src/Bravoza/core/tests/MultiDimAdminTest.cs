@@ -74,6 +74,19 @@ namespace Bravoza.core.tests
 		}
 
 		[Test]
+		public void testCloseIterator()
+		{
+			MultiDimAdmin adm= setUp3D();
+			IIterator it= adm.createIterator();
+			it.next();
+			// the exercise
+			it.close();
+			adm.close();
+			// check closed state
+			Assert.AreEqual(1, m_Session.m_RetrievedData.Count);
+		}
+
+		[Test]
 		public void testCloseAdminWithRange()
 		{
 			MultiDimAdmin adm= setUpElement();
