@@ -130,6 +130,7 @@ namespace Bravoza.core
 				// status ends waiting.
 				m_nActiveReq++;
 				m_DataStatus= DataStatus.fullyRetrieved;
+				m_Condition.Signal();
 				doUnlock();
 				return;
 			}
