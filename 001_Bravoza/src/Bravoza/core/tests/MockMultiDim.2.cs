@@ -614,6 +614,7 @@ namespace Bravoza.core.tests
 
             m_Iterators.Add(it);
             m_ErrorSetter.copyStatus(status);
+            dataVersion = getDataVersion();
 
             return it;
         }
