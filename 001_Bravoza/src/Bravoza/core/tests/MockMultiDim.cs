@@ -130,7 +130,7 @@ namespace Bravoza.core.tests
 
 		/// <summary>
 		/// With no run state, the value is written directly: an existing tuple is replaced, a new
-		/// one is appended.
+		/// one is inserted at its sorted position.
 		/// </summary>
 		public void setValue(int requestNr,tuple t,Valuerecord val)
 		{
@@ -150,9 +150,9 @@ namespace Bravoza.core.tests
 				tuple tp = createTuple(val,t.m_elems);
 				if(index < 0)
 				{
-					// Appending a new tuple instead of inserting it at ~index can leave the list
-					// unsorted, which breaks later BinarySearch calls.
-					m_Tuples.Add(tp);
+					// The new tuple is inserted at ~index so the list stays sorted for later
+					// BinarySearch calls.
+					m_Tuples.Insert(~index,tp);
 				}
 				else
 				{
