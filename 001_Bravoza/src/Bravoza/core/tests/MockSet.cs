@@ -97,7 +97,7 @@ namespace Bravoza.core.tests
         /// With a run state set, the elements go out in blocks of up to 8, each with its offset.
         /// For 20 elements that makes three tasks at offsets 0, 8 and 16 with 8, 8 and 4 elements.
         /// The pool picks tasks at random, so blocks can arrive in any order. An empty set queues
-        /// no task and so never calls back. Without a run state, one synchronous call delivers
+        /// one task with no elements at offset 0. Without a run state, one synchronous call delivers
         /// everything at offset 0.
         /// </summary>
         public override void getSetData(int requestNr)
@@ -106,6 +106,10 @@ namespace Bravoza.core.tests
             {
                 long perCallback = 8;
               long total = m_Elements.Count;
+              if (total == 0)
+              {
+                  m_MockSes.m_Pool.addTask(new System.Threading.WaitCallback(this.sendSetData), new MockDataThreadOnData(m_ErrorSetter.getStatus(), requestNr, 0));
+              }
               for (int i = 0; i < total; )
                 {
                     // The status is copied into each block here, so changes made to the error
@@ -140,7 +144,7 @@ namespace Bravoza.core.tests
               if (m_Parent == null || m_Parent == "")
               {
                 MockElementSpace mes = m_MockSes.getMockElementspace(m_Name);
-                for (int i = 0; i < m_Elements.Count; i++)
+                for (int i = 0; mes != null && i < m_Elements.Count; i++)
                 {
                   mes.m_Labels[i] = ""; // no check for arbitrary stuff in the set
                 }
