@@ -340,7 +340,7 @@ namespace Bravoza.core.tests
             try
             {
                 m_bCancelled = true;
-                m_rtstate.m_Condition.Signal();
+                m_rtstate.m_Condition.SignalAll();
             }
             finally
             {
