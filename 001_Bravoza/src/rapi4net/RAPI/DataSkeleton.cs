@@ -531,7 +531,7 @@ namespace rapi4net.RAPI
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		/// <summary>
