@@ -119,8 +119,8 @@ return "a3c71aeb3ba6f8fc81b3e66454d8340aef18ec0d";
 }
 public bool hasSameVersion()
 {
-// True means the two version strings differ.
-return getVersion() != generatedVersion();
+// True means the two version strings match.
+return getVersion() == generatedVersion();
 }
 
 
