@@ -238,8 +238,8 @@ return "66de61c7ba200953161ef13e4cbf9eb4a1b587f0";
 }
 public bool hasSameVersion()
 {
-// Both strings are the same constant, so this always returns false.
-return getVersion() != generatedVersion();
+// Both strings are the same constant, so this always returns true.
+return getVersion() == generatedVersion();
 }
 
 public bool refersToSameObject(IObject skeletonObject)
