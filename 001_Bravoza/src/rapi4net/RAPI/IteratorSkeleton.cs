@@ -95,8 +95,8 @@ namespace rapi4net.RAPI
 			// argument names are declared.
 			pe.enterScope (IteratorIds.Method.reset.InArg.Names);
 			pe.extractInt (0, ref firstValidRequestNr);
-			pe.extractInt (0, ref dataVersion);
-			pe.extractRecord (1, ref status);
+			pe.extractInt (1, ref dataVersion);
+			pe.extractRecord (2, ref status);
 			pe.leaveScope ();
 
 			reset (firstValidRequestNr, ref dataVersion, ref status);
@@ -196,7 +196,7 @@ namespace rapi4net.RAPI
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		/// <summary>
