@@ -152,7 +152,7 @@ namespace rapi4net.RAPI
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		/// <summary>
