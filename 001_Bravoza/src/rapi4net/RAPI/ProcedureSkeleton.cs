@@ -34,7 +34,7 @@ abstract class ProcedureSkeleton : ISkeletonObject, IProcedure {
 
   /** this method compares versions of skeleton object */
   public bool hasSameVersion() {
-    return (getVersion() != generatedVersion());
+    return (getVersion() == generatedVersion());
   }
 
   /** this method compares needed for the skeleton registry code generation
