@@ -52,7 +52,7 @@ namespace rapi4net.RAPI {
 			IPacketInserter inserter = request.getPacketInserter();
 			inserter.enterScope(ProcedureIds.Method.initProcedure.InArg.Names);
 			inserter.insertObject<IProcedureCallBack>(0, idCallBack);
-			inserter.insertRecord(0, status);
+			inserter.insertRecord(1, status);
 			inserter.leaveScope();
 			request.execute();
 			status = callback.status;
@@ -79,9 +79,9 @@ namespace rapi4net.RAPI {
 			IPacketInserter inserter = request.getPacketInserter();
 			inserter.enterScope(ProcedureIds.Method.getArgument.InArg.Names);
 			inserter.insertInt(0, index);
-			inserter.insertInt(0, type);
-			inserter.insertString(1, name);
-			inserter.insertRecord(2, status);
+			inserter.insertInt(1, type);
+			inserter.insertString(2, name);
+			inserter.insertRecord(3, status);
 			inserter.leaveScope();
 			request.execute();
 			type = callback.type;
