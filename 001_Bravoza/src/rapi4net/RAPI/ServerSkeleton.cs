@@ -32,7 +32,7 @@ abstract class ServerSkeleton : ISkeletonObject, IServer {
 
   /** this method compares versions of skeleton object */
   public bool hasSameVersion() {
-    return (getVersion() != generatedVersion());
+    return (getVersion() == generatedVersion());
   }
 
   /** this method compares needed for the skeleton registry code generation
@@ -125,7 +125,7 @@ abstract class ServerSkeleton : ISkeletonObject, IServer {
     // happens at this point.
     pe.extractString(ServerIds.Method.createSession.InArg.ID.apiVersion, ref apiVersion);
     pe.extractObject<ISessionCallback>(ServerIds.Method.createSession.InArg.ID.callback, ref callback);
-    pe.extractRecord<Status>(ServerIds.Method.createSession.OutArg.ID.status, ref status);
+    pe.extractRecord<Status>(ServerIds.Method.createSession.InArg.ID.status, ref status);
     pe.leaveScope();
 
     ISession __result__;
