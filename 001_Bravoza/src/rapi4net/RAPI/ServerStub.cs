@@ -105,8 +105,8 @@ return "f0f0e164b7f345f06af6264ff4b1d00873d189d8";
 }
 public bool hasSameVersion()
 {
-// True means the server and client versions differ.
-return getVersion() != generatedVersion();
+// True means the server and client versions match.
+return getVersion() == generatedVersion();
 }
 
 
