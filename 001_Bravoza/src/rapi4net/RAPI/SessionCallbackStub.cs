@@ -116,8 +116,8 @@ return "6f3da30f61c3b400a117fa576ba487a6eb77b938";
 }
 public bool hasSameVersion()
 {
-// True when the remote version differs from the built-in one.
-return getVersion() != generatedVersion();
+// True when the remote version matches the built-in one.
+return getVersion() == generatedVersion();
 }
 
 
