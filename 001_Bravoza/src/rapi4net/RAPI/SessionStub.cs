@@ -236,8 +236,8 @@ return "fbebc0e174d757a7a19dbf568b9978950598cf2e";
 }
 public bool hasSameVersion()
 {
-// True when the two versions differ.
-return getVersion() != generatedVersion();
+// True when the two versions match.
+return getVersion() == generatedVersion();
 }
 
 
