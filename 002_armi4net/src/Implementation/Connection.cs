@@ -242,36 +242,30 @@ namespace armi4net.Implementation
       m_Lock.Lock();
 
       IPacket packet = null;
+      bool bCommitted = false;
       try
       {
         // Peek throws on an empty queue, so this must only be called while hasDataToWrite is true.
         packet = m_queueOutPacket.Peek();
+
+        if (packet.commit(writeDataStream))
+        {
+          m_queueOutPacket.Dequeue();
+          m_nPacketSend++;
+          bCommitted = true;
+
+          // we signal only of we are shutting down and the enqueue send thread is on the "leave()" operation
+          if (m_bShuttingDown && m_queueOutPacket.Count == 0)
+            m_Cond.Signal();
+        }
       }
       finally
       {
         m_Lock.Unlock();
       }
 
-      if (packet.commit(writeDataStream))
-      {
-        m_Lock.Lock();
-          
-        try
-        {
-          m_queueOutPacket.Dequeue();
-          m_nPacketSend++;
-
-          // we signal only of we are shutting down and the enqueue send thread is on the "leave()" operation
-          if (m_bShuttingDown && m_queueOutPacket.Count == 0)
-            m_Cond.Signal();
-        }
-        finally
-        {
-          m_Lock.Unlock();
-        }
-
+      if (bCommitted)
         packet.destroy();
-      }
     }
 
     public void onClose()
