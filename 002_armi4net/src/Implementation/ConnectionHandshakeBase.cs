@@ -264,28 +264,28 @@ namespace armi4net.Implementation
 
             // Verbs are tested in a fixed priority order, error, request, redirect, result; if a
             // message carries several, only the first found is handled.
-            JObject error = handshake.Value<JObject>(g_strError);
+            JObject error = handshake[g_strError] as JObject;
             if (error != null)
             {
                 handleError(error);
             }
             else
             {
-                JObject request = handshake.Value<JObject>(g_strRequest);
+                JObject request = handshake[g_strRequest] as JObject;
                 if (request != null)
                 {
                     handleRequest(request);
                 }
                 else
                 {
-                    string strRedirect = handshake.Value<string>(g_strRedirect);
+                    string strRedirect = handshake[g_strRedirect] is JValue ? handshake.Value<string>(g_strRedirect) : null;
                     if (strRedirect != null)
                     {
                         handleRedirect(strRedirect);
                     }
                     else
                     {
-                        JObject result = handshake.Value<JObject>(g_strResult);
+                        JObject result = handshake[g_strResult] as JObject;
                         if (result != null)
                         {
                             handleResult(result);
