@@ -161,7 +161,14 @@ namespace armi4net.Implementation
 
       // Get a copy of the implementation without affecting
       // the state of the public interface.
-      Impl pImpl = this.getImpl();
+      Impl pImpl = null;
+      this.m_Lock.Lock();
+      try {
+        if (this.m_pImpl == null) return;
+        pImpl = new Impl( this.m_pImpl );
+      } finally {
+        this.m_Lock.Unlock();
+      }
 
       // Making sure no more subprocesses will be started
       if (logger.IsDebugEnabled) logger.Debug("Stopping ChildProcessFactory");

@@ -297,6 +297,15 @@ namespace armi4net.Implementation.Tests
 		}
 
 		[Test]
+		public void testShutdownTwice()
+		{
+			Core armiCore = this.createEngine();
+			armiCore.shutdown();
+			// The core is already down, so the second shutdown returns without an error.
+			armiCore.shutdown();
+		}
+
+		[Test]
 		public void testResourceFailed()
 		{
       RedirectResourceResolver resourceResolver = new RedirectResourceResolver( null ); 
