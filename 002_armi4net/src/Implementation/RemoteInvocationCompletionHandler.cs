@@ -152,6 +152,7 @@ namespace armi4net.Implementation {
 
     		// notify the request that it timed out
     		completionHandler.timeOutException("invocation request timed out");
+    		return;
     		}
 
     		// if there's an error then throw it
