@@ -37,11 +37,18 @@ namespace armi4net.Implementation.Tests
 		}
 
 		/// <summary>
-		/// Stops and joins the thread. Throws InternalException if no thread is running.
+		/// When disposing, stops and joins the thread and throws InternalException if no thread is running.
 		/// </summary>
 		protected override void Dispose(bool disposing)
 		{
-			stopProcessing();
+			try
+			{
+				if (disposing) stopProcessing();
+			}
+			finally
+			{
+				base.Dispose(disposing);
+			}
 		}
 
 		internal void startProcessing()
