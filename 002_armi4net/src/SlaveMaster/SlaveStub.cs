@@ -119,7 +119,7 @@ namespace armi4net.SlaveMaster
 
 		public bool hasSameVersion()
 		{
-			return !String.Equals(getVersion(), this.generatedVersion());
+			return String.Equals(getVersion(), this.generatedVersion());
 		}
 	}
 }
