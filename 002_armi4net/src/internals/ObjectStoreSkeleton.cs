@@ -119,7 +119,7 @@ namespace armi4net.internals
 		
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 		
 		public bool refersToSameObject(IObject skeletonObject)
