@@ -68,6 +68,7 @@ namespace armi4net.jsonenc
                 {
                     logger.Error("receiveData: " + ex);
                 }
+                throw;
             }
 
             // in all other cases we should have received some data and
