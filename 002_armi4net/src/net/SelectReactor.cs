@@ -411,6 +411,10 @@ namespace armi4net.net
 						{
 							logger.Error("select: ", ex);
 						}
+						// Nothing is known to be ready when Select fails, so nothing is dispatched.
+						readList.Clear();
+						writeList.Clear();
+						errorList.Clear();
 					}
 					finally
 					{
