@@ -143,7 +143,7 @@ namespace proarmiapi.Api
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		public bool refersToSameObject(IObject skeletonObject)
