@@ -102,7 +102,7 @@ namespace proarmiapi.Api
 
         public bool hasSameVersion()
         {
-            return getVersion() != generatedVersion();
+            return getVersion() == generatedVersion();
         }
 
         /// <summary>
