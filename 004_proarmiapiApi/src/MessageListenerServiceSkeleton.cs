@@ -134,7 +134,7 @@ namespace proarmiapi.Api
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		public bool refersToSameObject(IObject skeletonObject)
