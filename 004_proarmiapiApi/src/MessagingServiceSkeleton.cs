@@ -199,7 +199,7 @@ namespace proarmiapi.Api
 
 		public bool hasSameVersion()
 		{
-			return getVersion() != generatedVersion();
+			return getVersion() == generatedVersion();
 		}
 
 		public bool refersToSameObject(IObject skeletonObject)
