@@ -559,8 +559,8 @@ namespace proarmiapi.Api
 
 			public bool hasSameVersion()
 			{
-				// The two strings above are equal, so this returns false.
-				return getVersion() != generatedVersion();
+				// The two strings above are equal, so this returns true.
+				return getVersion() == generatedVersion();
 			}
 
 			public bool refersToSameObject(IObject skeletonObject)
