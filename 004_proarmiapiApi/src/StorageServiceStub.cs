@@ -179,7 +179,7 @@ namespace proarmiapi.Api
 
         public bool hasSameVersion()
         {
-            return getVersion() != generatedVersion();
+            return getVersion() == generatedVersion();
         }
 
         private class heartbeat_Result : BaseCompletionHandler
