@@ -427,12 +427,15 @@ namespace com.bravoza.pro.api
 
         internal void sendProcedureCall(ProcedureCall procedureCall, bool isLive, bool priority, TimeSpan timeout)
         {
-            // Not locked; concurrent sends from several threads could race on the counter and
-            // dictionary.
-            int procedureKey = ++newProcedureCallId;
-            // Stored before sending so the acknowledgement can be matched even if it arrives
-            // immediately.
-            procedureCalls.Add(procedureKey, procedureCall);
+            // The counter and dictionary are updated together under the dictionary's lock.
+            int procedureKey;
+            lock (procedureCalls)
+            {
+                procedureKey = ++newProcedureCallId;
+                // Stored before sending so the acknowledgement can be matched even if it arrives
+                // immediately.
+                procedureCalls.Add(procedureKey, procedureCall);
+            }
 
             ClientRequest clientRequest = new ClientRequest();
             // TotalMilliseconds is truncated to int; a one-hour timeout gives 3600000.
@@ -460,9 +463,17 @@ namespace com.bravoza.pro.api
         {
             logger.DebugFormat("onProcedureAck: '{0}'", ackContent.reference);
             ProcedureCall getPc;
-            if (procedureCalls.TryGetValue(ackContent.reference, out getPc))
+            bool found;
+            lock (procedureCalls)
             {
-                procedureCalls.Remove(ackContent.reference);
+                found = procedureCalls.TryGetValue(ackContent.reference, out getPc);
+                if (found)
+                {
+                    procedureCalls.Remove(ackContent.reference);
+                }
+            }
+            if (found)
+            {
                 // A nonzero return value marks failure and is reported through onError; the call
                 // is still removed from the table.
                 if (ackContent.returnValue != 0)
