@@ -369,12 +369,28 @@ namespace com.bravoza.pro.api.WebSockTun
 
         void wsClient_OnClose(object sender, CloseEventArgs e)
         {
-	        tearDown( e.Reason, false );
+            m_Lock.Lock();
+            try
+            {
+	            tearDown( e.Reason, false );
+            }
+            finally
+            {
+                m_Lock.Unlock();
+            }
         }
 
         void wsClient_OnError(object sender, ErrorEventArgs e)
         {
-	        tearDown( e.Message, false );
+            m_Lock.Lock();
+            try
+            {
+	            tearDown( e.Message, false );
+            }
+            finally
+            {
+                m_Lock.Unlock();
+            }
         }
 
         /// <summary>
