@@ -49,16 +49,19 @@ namespace Bravoza.core {
 
         /// <summary>
         /// Writes the full domain in one call. The buffer reserved by setValuesPrepare is returned
-        /// only on success. An InternalException skips the return and goes to the error handler.
+        /// also when an InternalException goes to the error handler.
         /// </summary>
         public override void setValues(int[] val) {
             tracer.DebugFormat("{0} : setValues", m_LogName);
             try {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterIntToInt dw = new FullDomainWriterIntToInt(val);
-                dw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr, m_ErrorHandler, m_Admin);
-                dw.doSetValuesRMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try {
+                    FullDomainWriterIntToInt dw = new FullDomainWriterIntToInt(val);
+                    dw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr, m_ErrorHandler, m_Admin);
+                    dw.doSetValuesRMO();
+                } finally {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             } catch (InternalException e) {
                 m_ErrorHandler.handleException(e);
             }
@@ -72,10 +75,13 @@ namespace Bravoza.core {
             tracer.DebugFormat("{0} : setValues", m_LogName);
             try {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterIntToInt dw = new FullDomainWriterIntToInt(val);
-                dw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr, m_ErrorHandler, m_Admin);
-                dw.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try {
+                    FullDomainWriterIntToInt dw = new FullDomainWriterIntToInt(val);
+                    dw.init(m_LogName, m_IndexDomains, val.Length, info.m_Blocksize, m_Wrapped, info.m_RequestNr, m_ErrorHandler, m_Admin);
+                    dw.doSetValuesCMO();
+                } finally {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             } catch (InternalException e) {
                 m_ErrorHandler.handleException(e);
             }

@@ -209,7 +209,7 @@ namespace Bravoza.core
 
         /// <summary>
         /// Writes the whole domain in RMO order. The buffer size reserved by setValuesPrepare is
-        /// returned only on success; if an InternalException is raised, that return is skipped.
+        /// returned also if an InternalException is raised.
         /// </summary>
         public override void setValues(string[] val)
         {
@@ -217,16 +217,22 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterStringToString writer =
-                    new FullDomainWriterStringToString(val);
-                writer.init(m_LogName, m_IndexDomains,
-                            val.Length,info.m_Blocksize,
-                            m_Wrapped,
-                            info.m_RequestNr, m_ErrorHandler,
-                            m_Admin);
+                try
+                {
+                    FullDomainWriterStringToString writer =
+                        new FullDomainWriterStringToString(val);
+                    writer.init(m_LogName, m_IndexDomains,
+                                val.Length,info.m_Blocksize,
+                                m_Wrapped,
+                                info.m_RequestNr, m_ErrorHandler,
+                                m_Admin);
 
-                writer.doSetValuesRMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                    writer.doSetValuesRMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch (InternalException e)
             {
@@ -243,17 +249,23 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterStringToString writer =
-                    new FullDomainWriterStringToString(
-                        val);
-                writer.init(m_LogName, m_IndexDomains,
-                            val.Length,info.m_Blocksize,
-                            m_Wrapped,
-                            info.m_RequestNr, m_ErrorHandler,
-                            m_Admin);
+                try
+                {
+                    FullDomainWriterStringToString writer =
+                        new FullDomainWriterStringToString(
+                            val);
+                    writer.init(m_LogName, m_IndexDomains,
+                                val.Length,info.m_Blocksize,
+                                m_Wrapped,
+                                info.m_RequestNr, m_ErrorHandler,
+                                m_Admin);
 
-                writer.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                    writer.doSetValuesCMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch (InternalException e)
             {
@@ -536,17 +548,23 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterStringToElNr writer =
-                    new FullDomainWriterStringToElNr(
-                        val, m_Range);
-                writer.init(m_LogName, m_IndexDomains,
-                            val.Length,info.m_Blocksize,
-                            m_Wrapped,
-                            info.m_RequestNr, m_ErrorHandler,
-                            m_Admin);
-                writer.initRange();
-                writer.doSetValuesRMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterStringToElNr writer =
+                        new FullDomainWriterStringToElNr(
+                            val, m_Range);
+                    writer.init(m_LogName, m_IndexDomains,
+                                val.Length,info.m_Blocksize,
+                                m_Wrapped,
+                                info.m_RequestNr, m_ErrorHandler,
+                                m_Admin);
+                    writer.initRange();
+                    writer.doSetValuesRMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch (InternalException e)
             {
@@ -560,17 +578,23 @@ namespace Bravoza.core
             try
             {
                 SetValuesInfo info = setValuesPrepare(val.Length);
-                FullDomainWriterStringToElNr writer =
-                    new FullDomainWriterStringToElNr(
-                        val, m_Range);
-                writer.init(m_LogName, m_IndexDomains,
-                            val.Length,info.m_Blocksize,
-                            m_Wrapped,
-                            info.m_RequestNr, m_ErrorHandler,
-                            m_Admin);
-                writer.initRange();
-                writer.doSetValuesCMO();
-                m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                try
+                {
+                    FullDomainWriterStringToElNr writer =
+                        new FullDomainWriterStringToElNr(
+                            val, m_Range);
+                    writer.init(m_LogName, m_IndexDomains,
+                                val.Length,info.m_Blocksize,
+                                m_Wrapped,
+                                info.m_RequestNr, m_ErrorHandler,
+                                m_Admin);
+                    writer.initRange();
+                    writer.doSetValuesCMO();
+                }
+                finally
+                {
+                    m_Admin.Session.returnBufferSize(info.m_ReservedBuffer);
+                }
             }
             catch (InternalException e)
             {
