@@ -125,9 +125,8 @@ return "5fb9c88039677b45444692925780d8eb477e381b";
 }
 public bool hasSameVersion()
 {
-// This returns true when the server's version string differs from the one built in, despite what
-// the name suggests.
-return getVersion() != generatedVersion();
+// True when the server's version string matches the one built in.
+return getVersion() == generatedVersion();
 }
 
 

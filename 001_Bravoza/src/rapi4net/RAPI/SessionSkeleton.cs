@@ -33,7 +33,7 @@ abstract class SessionSkeleton : ISkeletonObject, ISession {
 
   /** this method compares versions of skeleton object */
   public bool hasSameVersion() {
-    return (getVersion() != generatedVersion());
+    return (getVersion() == generatedVersion());
   }
 
   /** this method compares needed for the skeleton registry code generation
