@@ -883,10 +883,8 @@ internal class IteratorStub : IIterator, IObject {
 		IPacketInserter inserter = request.getPacketInserter();
 		inserter.enterScope( IteratorIds.Method.reset.InArg.Names );
 		inserter.insertInt( IteratorIds.Method.reset.InArg.ID.firstValidRequestNr, firstValidRequestNr );
-		// The in-out arguments are sent under their OutArg IDs, after the input argument, in the
-		// order the remote side reads them.
-		inserter.insertInt( IteratorIds.Method.reset.OutArg.ID.dataVersion, dataVersion );
-		inserter.insertRecord( IteratorIds.Method.reset.OutArg.ID.status, status );
+		inserter.insertInt( IteratorIds.Method.reset.InArg.ID.dataVersion, dataVersion );
+		inserter.insertRecord( IteratorIds.Method.reset.InArg.ID.status, status );
 		inserter.leaveScope();
 		request.execute();
 		// Written back only after execute returns. If execute throws, the caller's ref arguments

@@ -145,7 +145,7 @@ abstract class ProcedureSkeleton : ISkeletonObject, IProcedure {
     pe.extractObject<IProcedureCallBack>(ProcedureIds.Method.initProcedure.InArg.ID.idCallBack, ref idCallBack);
     // Status comes in with the request and goes back out, so the handler can read and update the
     // record it was given.
-    pe.extractRecord<Status>(ProcedureIds.Method.initProcedure.OutArg.ID.status, ref status);
+    pe.extractRecord<Status>(ProcedureIds.Method.initProcedure.InArg.ID.status, ref status);
     pe.leaveScope();
 
     int __result__;
@@ -171,9 +171,9 @@ abstract class ProcedureSkeleton : ISkeletonObject, IProcedure {
 
     pe.enterScope(ProcedureIds.Method.getArgument.InArg.Names);
     pe.extractInt(ProcedureIds.Method.getArgument.InArg.ID.index, ref index);
-    pe.extractInt(ProcedureIds.Method.getArgument.OutArg.ID.type, ref type);
-    pe.extractString(ProcedureIds.Method.getArgument.OutArg.ID.name, ref name);
-    pe.extractRecord<Status>(ProcedureIds.Method.getArgument.OutArg.ID.status, ref status);
+    pe.extractInt(ProcedureIds.Method.getArgument.InArg.ID.type, ref type);
+    pe.extractString(ProcedureIds.Method.getArgument.InArg.ID.name, ref name);
+    pe.extractRecord<Status>(ProcedureIds.Method.getArgument.InArg.ID.status, ref status);
     pe.leaveScope();
 
     IData __result__;

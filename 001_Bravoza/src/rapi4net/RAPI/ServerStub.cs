@@ -55,8 +55,7 @@ IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(ServerIds.Method.createSession.InArg.Names);
 pi.insertString(ServerIds.Method.createSession.InArg.ID.apiVersion,apiVersion);
 pi.insertObject<ISessionCallback>(ServerIds.Method.createSession.InArg.ID.callback,callback);
-// As in the session calls, the status is inserted under the OutArg id.
-pi.insertRecord(ServerIds.Method.createSession.OutArg.ID.status,status);
+pi.insertRecord(ServerIds.Method.createSession.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
