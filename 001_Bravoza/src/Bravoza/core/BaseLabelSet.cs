@@ -223,7 +223,7 @@ namespace Bravoza.core
                 int el = m_ElementSpace.getElement(label);
                 // This is the marker getElement returns for a label that is not in the root set.
                 // An unknown label is reported and nothing is deleted.
-                if (el == -538976289)
+                if (el == BaseElement.ElementNotPresent)
                 {
                     m_ErrorHandler.localError(BravozaMessageCode.AM_Runtime, "The label \'" + label + "\' does not exist in the root set.");
                     return ;

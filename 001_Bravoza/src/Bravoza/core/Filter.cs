@@ -116,7 +116,7 @@ namespace Bravoza.core
             {
                 // Every level starts with this marker number, which isFixed treats as "not fixed"
                 // (a wildcard).
-                m_Tuple.internalGetElement(i).ElementNr = -1161502462;
+                m_Tuple.internalGetElement(i).ElementNr = BaseElement.FreeElement;
             }
         }
 
@@ -187,7 +187,7 @@ namespace Bravoza.core
             }
 
             // and the element to NA
-            m_Tuple.internalGetElement(level).ElementNr = -1161502462;
+            m_Tuple.internalGetElement(level).ElementNr = BaseElement.FreeElement;
         }
 
         /**
@@ -300,7 +300,7 @@ namespace Bravoza.core
         internal bool isFixed(int level)
         {
             // Any element number other than the marker counts as fixed.
-            return m_Tuple.internalGetElement(level).ElementNr != -1161502462;
+            return m_Tuple.internalGetElement(level).ElementNr != BaseElement.FreeElement;
         }
 
         internal IElement getElement(int level)
@@ -356,7 +356,7 @@ namespace Bravoza.core
                 {
                     // A wildcard level sends the marker number; a domain name is sent only for a
                     // restriction that differs from the full domain.
-                    rapifilter.elements[i] = -1161502462;
+                    rapifilter.elements[i] = BaseElement.FreeElement;
                     if (m_DomainRestrictions[i] != null && m_DomainRestrictions[i] != domains[i])
                     {
                         // we have some specific domain

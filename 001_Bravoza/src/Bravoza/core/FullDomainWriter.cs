@@ -248,7 +248,7 @@ namespace Bravoza.core
                 {
                     // A label missing from the range yields this sentinel element number.
                     int elnr = m_Range.getElNrDataLoaded(m_IntValues[m_CurrentValueIndex++]);
-                    if (elnr == -538976289)
+                    if (elnr == BaseElement.ElementNotPresent)
                     {
                         // The index is stepped back only to name the offending label in the
                         // message. The throw then abandons the whole write.
@@ -266,7 +266,7 @@ namespace Bravoza.core
                 {
                     // Without an integer range, each value is passed on shifted by this fixed
                     // offset.
-                    m_ValueBlock.Add(1073741822 + m_IntValues[m_CurrentValueIndex++]);
+                    m_ValueBlock.Add(IntegerElementSpace.IE_OFFSET + m_IntValues[m_CurrentValueIndex++]);
                 }
             }
         }
@@ -399,7 +399,7 @@ namespace Bravoza.core
                     // This uses the same not-found sentinel and error path as the integer-range
                     // writer.
                     int elnr = m_Range.getElNrDataLoaded(curValue);
-                    if (elnr == -538976289)
+                    if (elnr == BaseElement.ElementNotPresent)
                     {
                         m_ErrorHandlerOfData.localError(BravozaMessageCode.AM_InvalidUse, "The label '" +
                             m_StringValues[--m_CurrentValueIndex] + "' is not part of the range " + m_Range.Name

@@ -88,7 +88,7 @@ namespace Bravoza.core
                     }
                     // Element numbers are labels shifted by a fixed offset: label 5 is stored as
                     // 1073741827, and label -3 as 1073741819.
-                    return m_ElementNr - 1073741822;
+                    return m_ElementNr - IntegerElementSpace.IE_OFFSET;
                 }
                 catch (InternalException also)
                 {
@@ -119,7 +119,7 @@ namespace Bravoza.core
         {
             // The number and ordinal are replaced before the membership check, so the element
             // keeps the new label even when it is reported as not in the set.
-            m_ElementNr = label + 1073741822;
+            m_ElementNr = label + IntegerElementSpace.IE_OFFSET;
             // The ordinal belonged to the previous element number, so it is cleared here.
             m_Ordinal = Element.OrdinalUndefined;
             if (!m_Set.inSet(m_ElementNr))
@@ -136,7 +136,7 @@ namespace Bravoza.core
             {
                 // The new label is stored whether or not it is in the set; only the return value
                 // reports membership.
-                m_ElementNr = label + 1073741822;
+                m_ElementNr = label + IntegerElementSpace.IE_OFFSET;
                 m_Ordinal = Element.OrdinalUndefined;
                 return m_Set.inSet(m_ElementNr);
             }
@@ -163,7 +163,7 @@ namespace Bravoza.core
             tracer.DebugFormat("nocheck_setIntLabel({0})", label);
 
             // No membership check is made, so the element may hold a label outside the set.
-            m_ElementNr = label + 1073741822;
+            m_ElementNr = label + IntegerElementSpace.IE_OFFSET;
             m_Ordinal = Element.OrdinalUndefined;
         }
 

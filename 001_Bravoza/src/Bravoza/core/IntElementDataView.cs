@@ -46,7 +46,7 @@ namespace Bravoza.core
                 // By default the label is only converted to an element number. If insertIntoRange
                 // is set, internalAddLabel may create it in the range and returns the number to
                 // use.
-                int elnr = value + 1073741822;
+                int elnr = value + IntegerElementSpace.IE_OFFSET;
                 if(insertIntoRange)
                   elnr = m_Range.internalAddLabel(value);
                 else

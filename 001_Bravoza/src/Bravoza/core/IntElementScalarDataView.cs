@@ -41,7 +41,7 @@ namespace Bravoza.core
       {
         // Without the insert flag the label must already be in the range, so no element is
         // created.
-        elnr = value + 1073741822;
+        elnr = value + IntegerElementSpace.IE_OFFSET;
         if(!m_Range.inSet(elnr))
           m_ErrorHandler.localError(BravozaMessageCode.AM_Runtime, "The element '" + value + "' is not in the set '" + m_Range.Name + "'.");
       }

@@ -73,7 +73,7 @@ namespace Bravoza.core {
         /// <see cref="ElementSpace.getElement"/>
         internal override int getElement(string name) {
             // This element space never resolves string names and always returns this fixed number.
-            return -538976289;
+            return BaseElement.ElementNotPresent;
         }
         /// <see cref="ElementSpace.obtainElement"/>
         internal override bool obtainElement(String label) {

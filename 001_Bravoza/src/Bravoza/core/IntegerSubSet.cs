@@ -154,7 +154,7 @@ namespace Bravoza.core
         // An integer label maps to an element number by a fixed offset. For example, label 0
         // becomes element 1073741822 and label 5 becomes 1073741827. The same offset is used
         // everywhere in these classes.
-        return inSet(label + 1073741822);
+        return inSet(label + IntegerElementSpace.IE_OFFSET);
       }
       catch(InternalException e) {
         m_ErrorHandler.handleException(e);
@@ -206,7 +206,7 @@ namespace Bravoza.core
       // Ordinals are 1-based. Anything outside 1..m_Card returns the undefined element number
       // instead of throwing.
       if (ord < 1 || ord > m_Card)
-          return -538976289;
+          return BaseElement.ElementNotPresent;
 
       return m_Elements[ord-1];
     }
@@ -292,7 +292,7 @@ namespace Bravoza.core
         tracer.Debug("internalAddLabel");
 
       errorIfReadOnly();
-      int elnr = label + 1073741822;
+      int elnr = label + IntegerElementSpace.IE_OFFSET;
       addElNr(elnr);
       return elnr;
     }
@@ -307,7 +307,7 @@ namespace Bravoza.core
       try {
         errorIfReadOnly();
 
-        int elnr = label + 1073741822;
+        int elnr = label + IntegerElementSpace.IE_OFFSET;
         addElNr(elnr);
       }
       catch(InternalException e) {
@@ -343,7 +343,7 @@ namespace Bravoza.core
         tracer.Debug("deleteLabel");
       try {
         errorIfReadOnly();
-        deleteElNr(label + 1073741822);
+        deleteElNr(label + IntegerElementSpace.IE_OFFSET);
       }
       catch(InternalException e) {
         m_ErrorHandler.handleException(e);
@@ -518,7 +518,7 @@ namespace Bravoza.core
           int[] elNrs = new int[blocksize];
           psize -= blocksize;
           for (int i=0; i<blocksize; i++)
-            elNrs[i] = labels[off + i] + 1073741822;
+            elNrs[i] = labels[off + i] + IntegerElementSpace.IE_OFFSET;
           off += blocksize;
 
           m_Session.increaseActiveFlushCount();
@@ -541,12 +541,12 @@ namespace Bravoza.core
     ///
     public int getElNrDataLoaded(int label)
     {
-      int elnr = label + 1073741822;
+      int elnr = label + IntegerElementSpace.IE_OFFSET;
       // Only checks the data already loaded. It never fetches from the engine.
       if (m_Elements.Contains(elnr))
         return elnr;
       // Same value that ordToElNr returns for an undefined element.
-      return -538976289;
+      return BaseElement.ElementNotPresent;
     }
 
     /// Data has just been retrieved.

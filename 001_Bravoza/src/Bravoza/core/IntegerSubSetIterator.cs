@@ -34,7 +34,7 @@ namespace Bravoza.core
       if (tracer.IsDebugEnabled)
         tracer.DebugFormat("{0}: lowerBoundLabel({1})", m_Parent.m_Name, label);
       // Labels use the same offset mapping as IntegerSubSet, 1073741822.
-      return searchElnr(label + 1073741822);
+      return searchElnr(label + IntegerElementSpace.IE_OFFSET);
     }
 
     ///<summary>

@@ -138,14 +138,14 @@ namespace Bravoza.core
     {
       internalGetLabels();
       int r = m_Shared.getElement( label );
-      if( r != -538976289 )
+      if( r != BaseElement.ElementNotPresent )
         return r;
       
       int i = m_NewElementNames.FindIndex( delegate( string s ) { return s.Equals( label, StringComparison.InvariantCultureIgnoreCase ); } );
       if( i >= 0 )
         return m_TemporaryElementNumbers[ i ];
       
-      return -538976289;
+      return BaseElement.ElementNotPresent;
     }
     
     /// <summary>
@@ -210,7 +210,7 @@ namespace Bravoza.core
     /// </summary>
     internal int ordToElNr( int ord )
     {
-      if ( ord < 1 ) return -538976289;
+      if ( ord < 1 ) return BaseElement.ElementNotPresent;
       if ( m_ActiveDeletes || m_ActiveInserts )
       {
         m_Session.flushAll( true /* always reset */, -1 );
@@ -283,7 +283,7 @@ namespace Bravoza.core
 
       internalGetLabels();
       int r = m_Shared.getElement( label );
-      if( r != -538976289 )
+      if( r != BaseElement.ElementNotPresent )
       {
         StackElnr = r;
         return false;
@@ -389,7 +389,7 @@ namespace Bravoza.core
             {
               return;
             }
-            if( elnr != -538976289 )
+            if( elnr != BaseElement.ElementNotPresent )
             {
             	//insert element without overriding, (use add)
               set.m_RealInserts.Add( elnr, true );

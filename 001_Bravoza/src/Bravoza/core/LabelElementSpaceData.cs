@@ -173,7 +173,7 @@ namespace Bravoza.core
       {
         int nr = ord + m_OrdOffset;
         if( nr >= m_arrayLabels.Length )
-          return -538976289;
+          return BaseElement.ElementNotPresent;
         return nr;
       }
       // Skips holes lying below the target; e.g. holes {1,3}, ord 3 gives element 4.
@@ -185,7 +185,7 @@ namespace Bravoza.core
         holeCount ++;
       }
       if( ord + holeCount > m_arrayLabels.Length )
-        return -538976289;
+        return BaseElement.ElementNotPresent;
       return ord + holeCount - 1;
     }
     
@@ -245,7 +245,7 @@ namespace Bravoza.core
     {
       int ret;
       if( !m_LabelToElement.TryGetValue( label, out ret ) )
-        return -538976289;
+        return BaseElement.ElementNotPresent;
       return ret;
     }
     

@@ -319,7 +319,7 @@ namespace Bravoza.core
             // getElNrDataLoaded also returns for a missing element.
             if (ord > m_Card)
             {
-                return -538976289;
+                return BaseElement.ElementNotPresent;
             }
             return m_Elements[ord - 1];
         }
@@ -492,7 +492,7 @@ namespace Bravoza.core
             }
             else
             {
-                return -538976289;
+                return BaseElement.ElementNotPresent;
             }
         }
         public override void dataAvailable()

@@ -401,7 +401,7 @@ namespace Bravoza.core
         /// <summary>
         /// Marker that getElement returns when a label is not present in the element space.
         /// </summary>
-        private const int UndefinedElement = -538976289;
+        private const int UndefinedElement = BaseElement.ElementNotPresent;
 
         private static readonly ILog logger =
             LogManager.GetLogger(
@@ -701,7 +701,7 @@ namespace Bravoza.core
         /// <summary>
         /// Marker that getElement returns for a label that does not exist.
         /// </summary>
-        private const int UndefinedElement = -538976289;
+        private const int UndefinedElement = BaseElement.ElementNotPresent;
 
         private static readonly ILog logger =
             LogManager.GetLogger(

@@ -193,7 +193,7 @@ namespace Bravoza.core.tests {
 				// -538976289 is the number ordToElNr returns for ordinal 7 here, which has no
 				// element behind it; elNrToOrd turns this number back into
 				// Element.OrdinalUndefined further down.
-				Assert.AreEqual(-538976289, el8);
+				Assert.AreEqual(BaseElement.ElementNotPresent, el8);
 				// test back again
 				setStoredElement(el0);
 				// Ordinals count from 1 and skip the empty labels, so element numbers 0, 2, 4 and
@@ -237,7 +237,7 @@ namespace Bravoza.core.tests {
 				Assert.AreEqual(5, e.getElement("five"));
 				// getElement on an unknown label returns the same -538976289 value that ordToElNr
 				// gave for a missing ordinal, not an exception.
-				Assert.AreEqual(e.getElement("eleven"), -538976289);
+				Assert.AreEqual(e.getElement("eleven"), BaseElement.ElementNotPresent);
 				// test non-blocking obtain
 				bool found = e.obtainElement("five");
 				Assert.AreEqual(5, getStoredElement());
@@ -558,7 +558,7 @@ namespace Bravoza.core.tests {
 				int idx = set.internalAddLabel("zero");
 				// -842150451 must never come back; label "zero" is now a hole, so it gets a new
 				// negative temporary number.
-				Assert.AreNotEqual(idx, -842150451);
+				Assert.AreNotEqual(idx, BaseElement.UninitializedElement);
 				Assert.Less(idx, 0);
 			} catch (InternalException) {
 				Assert.Fail("Did not expect an InternalException!");

@@ -184,7 +184,7 @@ namespace Bravoza.core.tests
 			// The failed restrict leaves the slot at the same unset element number that
 			// createRapiFilter reports for unrestricted positions, so a rejected label must not
 			// leave a partial restriction behind.
-			Assert.AreEqual(-1161502462, f.m_Tuple.m_Elements[0].ElementNr);
+			Assert.AreEqual(BaseElement.FreeElement, f.m_Tuple.m_Elements[0].ElementNr);
 			f.close();
 			data.close();
 		}
@@ -233,7 +233,7 @@ namespace Bravoza.core.tests
 			}
 			// As with text labels, a rejected integer label leaves position 2 at the unset element
 			// number.
-			Assert.AreEqual(-1161502462, f.m_Tuple.m_Elements[2].ElementNr);
+			Assert.AreEqual(BaseElement.FreeElement, f.m_Tuple.m_Elements[2].ElementNr);
 			f.close();
 			data.close();
 		}
@@ -324,10 +324,10 @@ namespace Bravoza.core.tests
 			Assert.AreEqual("", rf.domains[2]);
 			// Positions 0 and 2 carry no element restriction and report the same unset element
 			// number seen after a failed restrict.
-			Assert.AreEqual(-1161502462, rf.elements[0]);
+			Assert.AreEqual(BaseElement.FreeElement, rf.elements[0]);
 			// The label "doce" on T1 resolves to element number 12 in the mock data.
 			Assert.AreEqual(12, rf.elements[1]);
-			Assert.AreEqual(-1161502462, rf.elements[2]);
+			Assert.AreEqual(BaseElement.FreeElement, rf.elements[2]);
 			bsets[2].close();
 			bsets[1].close();
 			bsets[0].close();

@@ -83,7 +83,7 @@ namespace Bravoza.core.tests
             {
                 // This sentinel marks a dimension left free by the filter; only free dimensions
                 // survive into the view, so its name lists shrink to match the new dimension.
-                if (m_Filter.elements[i] == -1161502462)
+                if (m_Filter.elements[i] == BaseElement.FreeElement)
                 {
                     // A domain named in the filter replaces the parent's domain for that position,
                     // while the root set always comes from the parent.
@@ -547,7 +547,7 @@ namespace Bravoza.core.tests
             // dimensions gives dimension 2.
             for (int j = 0; j < f.elements.Length; j++)
             {
-                if (f.elements[j] == -1161502462)
+                if (f.elements[j] == BaseElement.FreeElement)
                 {
                     newDim++;
                 }

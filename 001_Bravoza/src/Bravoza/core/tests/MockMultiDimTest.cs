@@ -58,7 +58,7 @@ namespace Bravoza.core.tests
                 f.domains[i] = domains[i];
                 // Leaving every position free with the original domains should select every tuple,
                 // so view and parent counts must match.
-                f.elements[i] = -1161502462;
+                f.elements[i] = BaseElement.FreeElement;
             }
 
             IDataCallBack callBack = null;
@@ -103,7 +103,7 @@ namespace Bravoza.core.tests
             {
                 // An empty domain name falls back to the parent's domain for that position.
                 f.domains[i] = "";
-                f.elements[i] = -1161502462;
+                f.elements[i] = BaseElement.FreeElement;
             }
             // Fixing dimension 1 to element 3 leaves a 2-dimensional view whose expected size is
             // 3*2 tuples for the 3D test data.
@@ -148,7 +148,7 @@ namespace Bravoza.core.tests
             for (int i = 0; i < f.domains.Length; i++)
             {
                 f.domains[i] = "";
-                f.elements[i] = -1161502462;
+                f.elements[i] = BaseElement.FreeElement;
             }
             // Fixing dimension 1 to 5 is expected to yield 5*2+1 tuples from the 3D test data.
             f.elements[1] = 5;

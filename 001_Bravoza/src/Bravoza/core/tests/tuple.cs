@@ -59,7 +59,7 @@ namespace Bravoza.core.tests
 			int j = 0;
 			for(int i = 0;i < m_dim;i++)
 			{
-				if(elements[i] != -1161502462)
+				if(elements[i] != BaseElement.FreeElement)
 				{
 					if(elements[i] != m_elems[i])
 					{
