@@ -147,7 +147,7 @@ namespace Bravoza.core
                     // -1 means the cardinality is unknown. It is fetched from the host once and
                     // cached until onChanged() resets it.
                     if (m_Card == -1)
-                        m_ErrorHandler.safeCall(new safeCaller(bf), "getCardinality");
+                        m_ErrorHandler.safeCall(new safeCaller(fetchCardinality), "getCardinality");
                     return m_Card;
                 }
                 catch (InternalException e)
@@ -320,7 +320,7 @@ namespace Bravoza.core
                 if (m_Card != 0)
                 {
                     m_Admin.prepareForSyncWrite();
-                    m_ErrorHandler.safeCall(new safeCaller(bg), "empty");
+                    m_ErrorHandler.safeCall(new safeCaller(emptyWrapped), "empty");
                     // Picks up the change notifications the empty caused, which reset cached state
                     // such as m_Card through onChanged().
                     m_Admin.Session.getChangedData();
@@ -562,12 +562,12 @@ namespace Bravoza.core
 			return sv;
 		}
 
-        private void bf(ref Status status)
+        private void fetchCardinality(ref Status status)
         {
             m_Card = m_Wrapped.getCardinality(ref status);
         }
 
-        private void bg(ref Status status)
+        private void emptyWrapped(ref Status status)
         {
             m_Wrapped.empty(ref status);
         }
