@@ -1,78 +1,95 @@
 using System;
 using rapi4net.RAPI;
-using log4net;
+
 
 namespace Bravoza.core.tests
 {
-	/// <summary>
-	/// Scalar double; only double, integer and element value types can be built.
-	/// </summary>
-	class MockScalar : MockBaseData
-	{
-		Valuerecord m_DefaultValue = new Valuerecord();
-		
-		internal Valuerecord m_Value = new Valuerecord();
-		
-		public MockScalar(MockSession ses,string name,int initialvalue,int valuetype,bool readOnly) : base(ses,name,Session.RemoteDataType.rtScalar,valuetype,readOnly)
-		{
-			m_DefaultValue.type = valuetype;
-			m_Value.type = valuetype;
-			switch((Session.ValueType)valuetype)
-			{
-				case Session.ValueType.dtDouble :
-				{
-					m_Value.dval = initialvalue;
-					m_DefaultValue.dval = initialvalue;
-					break;
-				}
-				case Session.ValueType.dtElement :
-				case Session.ValueType.dtInteger:
-				{
-					m_Value.ival = initialvalue;
-					m_DefaultValue.ival = initialvalue;
-					break;
-				}
-				default:
-				{
-					throw new Exception("only ints and doubles");
-				}
-			}
-		}
+    sealed class MockScalar : MockBaseData
+    {
+        internal Value m_Value;
+        String m_Range;
 
-		internal void attachCallBack(IDataCallBack idCallBack)
-		{
-			setCallBack(idCallBack);
-		}
+        internal MockScalar(String name, MockSession mockses, int value, bool readOnly)
+            : base(mockses, name, Session.RemoteDataType.rtScalarInt, 2, readOnly)
+        {
+            m_Value = new Value();
+            m_Value.setInt(value);
+        }
 
-		internal bool isReadOnly()
-		{
-			return m_Readonly;
-		}
+        internal MockScalar(String name, MockSession mockses, int value, String range, bool readOnly)
+            : base(mockses, name, Session.RemoteDataType.rtScalarElement, 3, readOnly)
+        {
+            m_Range = range;
+            m_Value = new Value();
+            m_Value.setElement(value);
+        }
 
-		public override int getDataVersion()
-		{
-			return m_DataVersion;
-		}
+        internal MockScalar(String name, MockSession mockses, double value, bool readOnly)
+            : base(mockses, name, Session.RemoteDataType.rtScalarDouble, 1, readOnly)
+        {
+            m_Value = new Value(value);
+        }
 
-		public void sendNewScalarValue(object state)
-		{
-			MDScalarThread mto = (MDScalarThread) state;
-			mto.getRun();
-			m_CallBack.scalarValueChanged(mto.m_Status);
-		}
-		/// <summary>
-		/// Errors are cleared first. The change is announced through the pool only when a run state
-		/// is set whose name is not "getValue". The value is copied at once in every case.
-		/// </summary>
-		public void setValue(int requestNr,tuple t,Valuerecord val)
-		{
-			m_ErrorSetter.resetErrors();
-			if( (null != m_State) 
-				&& (m_State.m_Name != "getValue"))
-			{
-				m_MockSes.m_Pool.addTask(sendNewScalarValue,new MDScalarThread(m_ErrorSetter.getStatus(),m_State));
-			}
-			m_Value.copy(val);
-		}
-	}
+        internal MockScalar(String name, MockSession mockses, String value, bool readOnly)
+            : base(mockses, name, Session.RemoteDataType.rtScalarString, 5, readOnly)
+        {
+            m_Value = new Value(value);
+        }
+
+        public override void empty(ref Status status)
+        {
+            m_ErrorSetter.copyStatus(status);
+           // Emptying a scalar resets it to its type's default instead of removing it.
+           getDefault(status,m_Value);
+
+            setChanged();       
+        }
+
+        public override void initScalar(ref Valuerecord defvalue, ref Valuerecord val, ref bool readOnly, ref Status status)
+        {
+            getDefault(status, defvalue);
+
+            m_Value.GetValue(val);
+            readOnly = m_Readonly;
+            m_ErrorSetter.copyStatus(status);
+        }
+
+        public override string getRange(ref Status status)
+        {
+            m_ErrorSetter.copyStatus(status);
+            return m_Range;
+        }
+
+        public override bool find(int[] tuple, ref Valuerecord val, ref Status status)
+        {
+            m_ErrorSetter.copyStatus(status);
+            m_Value.GetValue(val);
+            Value defVal = new Value();
+            getDefault(status,defVal);
+            // find reports true only when the stored value differs from the default, matching how
+            // scalars treat default as absent.
+            if (!m_Value.Equals(defVal))
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public override void setScalarValue(Valuerecord val, ref Status status)
+        {
+            // Copies the record field by field, including its type tag, without checking that it
+            // matches this scalar's declared type.
+            m_Value.type = val.type;
+            m_Value.dval = val.dval;
+            m_Value.ival = val.ival;
+            m_Value.sval = val.sval;
+            m_ErrorSetter.copyStatus(status);
+            setChanged();
+        }
+
+        public override int getDataVersion()
+        {
+            return m_DataVersion;
+        }
+    }
 }
