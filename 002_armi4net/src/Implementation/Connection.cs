@@ -236,9 +236,8 @@ namespace armi4net.Implementation
       if (logger.IsDebugEnabled)
         logger.Debug("onWrite[" + ToString() + "](" + writeDataStream + ")");
 
-      // first detect if we can leave without writing - this is to reduce critical path time
-      // note: we could also use a while look to reduce mutex usage - we dont use another check
-      // since nobody is going to remove elements from the queue if the previous commit was succeeding
+      // The head packet is committed and dequeued under the lock, so a shutdown or error that
+      // clears the queue cannot run in between.
       m_Lock.Lock();
 
       IPacket packet = null;
