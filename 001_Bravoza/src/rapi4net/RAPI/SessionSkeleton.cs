@@ -139,7 +139,7 @@ abstract class SessionSkeleton : ISkeletonObject, ISession {
     pe.extractString(SessionIds.Method.openProject.InArg.ID.projectName, ref projectName);
     pe.extractRecord<SessionOptions>(SessionIds.Method.openProject.InArg.ID.options, ref options);
     // Status is read from the request and returned after openProject has updated it through ref.
-    pe.extractRecord<Status>(SessionIds.Method.openProject.OutArg.ID.status, ref status);
+    pe.extractRecord<Status>(SessionIds.Method.openProject.InArg.ID.status, ref status);
     pe.leaveScope();
 
     openProject(projectName, options, ref status);
@@ -211,7 +211,7 @@ abstract class SessionSkeleton : ISkeletonObject, ISession {
     pe.enterScope(SessionIds.Method.getElementSpace.InArg.Names);
     pe.extractString(SessionIds.Method.getElementSpace.InArg.ID.elementSpaceName, ref elementSpaceName);
     pe.extractObject<IElementSpaceCallBack>(SessionIds.Method.getElementSpace.InArg.ID.esCallBack, ref esCallBack);
-    pe.extractRecord<Status>(SessionIds.Method.getElementSpace.OutArg.ID.status, ref status);
+    pe.extractRecord<Status>(SessionIds.Method.getElementSpace.InArg.ID.status, ref status);
     pe.leaveScope();
 
     IElementSpace __result__;

@@ -55,9 +55,7 @@ IPacketInserter pi = request.getPacketInserter();
 pi.enterScope(SessionIds.Method.openProject.InArg.Names);
 pi.insertString(SessionIds.Method.openProject.InArg.ID.projectName,projectName);
 pi.insertRecord(SessionIds.Method.openProject.InArg.ID.options,options);
-// The status goes out under the OutArg id, not an InArg id as in getData; the two scopes must stay
-// in step with what the server expects.
-pi.insertRecord(SessionIds.Method.openProject.OutArg.ID.status,status);
+pi.insertRecord(SessionIds.Method.openProject.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
@@ -124,7 +122,7 @@ pi.insertString(SessionIds.Method.getElementSpace.InArg.ID.elementSpaceName,elem
 // The callback object is sent by reference, so the server can call back into it later; it has to
 // stay registered for as long as the element space is in use.
 pi.insertObject<IElementSpaceCallBack>(SessionIds.Method.getElementSpace.InArg.ID.esCallBack,esCallBack);
-pi.insertRecord(SessionIds.Method.getElementSpace.OutArg.ID.status,status);
+pi.insertRecord(SessionIds.Method.getElementSpace.InArg.ID.status,status);
 pi.leaveScope();
 
 request.execute();
