@@ -77,6 +77,13 @@ namespace com.bravoza.pro.api.Tests
         {
             m_Connection?.closeConnection();
         }
+
+        /// <summary>The interactor trusts a check of the connection for a minute; let that minute pass.</summary>
+        internal static void ageConnectionCheck(JobInteractor interactor)
+        {
+            typeof(JobInteractor).GetField("lastTimeConnected", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(interactor, DateTime.MinValue);
+        }
     }
 
     [TestFixture("tcp")]
@@ -170,6 +177,19 @@ namespace com.bravoza.pro.api.Tests
         }
 
         [Test]
+        public void testConnectionClosedMidJob()
+        {
+            JobInteractor interactor = new JobInteractor(100);
+            m_Connection.scheduleJob(config("closed"), interactor);
+            Assert.AreEqual(InteractiveJobEvent.ProcedureCall, next(interactor));
+            m_Connection.closeConnection();
+            m_Connection = null;
+            ageConnectionCheck(interactor);
+            Assert.AreEqual(InteractiveJobEvent.Error, next(interactor));
+            Assert.AreEqual("Connection lost", interactor.firstIncomingError());
+        }
+
+        [Test]
         public void testNothingListening()
         {
             Assert.Throws<RuntimeException>(() =>
@@ -197,9 +217,7 @@ namespace com.bravoza.pro.api.Tests
             // answer and counts as lost only after the invocation timeout.
             System.Threading.Thread.Sleep(500);
 
-            // The interactor trusts a check of the connection for a minute; let that minute pass.
-            typeof(JobInteractor).GetField("lastTimeConnected", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(interactor, DateTime.MinValue);
+            ageConnectionCheck(interactor);
             Assert.AreEqual(InteractiveJobEvent.Error, interactor.waitForEvent(TimeSpan.FromSeconds(20)));
             Assert.AreEqual("Connection lost", interactor.firstIncomingError());
         }

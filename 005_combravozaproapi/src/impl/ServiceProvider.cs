@@ -259,8 +259,12 @@ namespace com.bravoza.pro.api.impl
         {
             try
             {
-                // Any failure other than UserException or TimeOutException propagates. If no
-                // connection is open, this throws a null reference rather than returning false.
+                // Any failure other than UserException or TimeOutException propagates. With no
+                // connection open, there is nothing to ping.
+                if (serviceHolder == null)
+                {
+                    return false;
+                }
                 serviceHolder.sessionManagerService.heartbeat();
                 return true;
             }
