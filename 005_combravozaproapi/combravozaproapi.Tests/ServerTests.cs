@@ -190,6 +190,15 @@ namespace com.bravoza.pro.api.Tests
         }
 
         [Test]
+        public void testTicketKeptUntilItExpires()
+        {
+            // The stand-in hands out a new ticket at each login.
+            object provider = typeof(Server).GetField("serviceProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Connection);
+            PropertyInfo ticket = provider.GetType().GetProperty("proTicket", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.AreEqual(ticket.GetValue(provider), ticket.GetValue(provider));
+        }
+
+        [Test]
         public void testNothingListening()
         {
             Assert.Throws<RuntimeException>(() =>

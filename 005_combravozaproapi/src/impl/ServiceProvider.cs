@@ -43,13 +43,12 @@ namespace com.bravoza.pro.api.impl
 
         private bool TicketExpired(String _ticket)
         {
-            return TicketExpired(_ticket, DEFAULT_TICKET_EXPIRE_DELTA);
+            return TicketExpired(_ticket, TimeSpan.Zero);
         }
 
         /// <summary>
-        /// True when less than maxDelta remains before ticketExpiration. With the default delta of
-        /// 30 minutes and a lifetime of 30 minutes, any ticket is treated as expired at once, so
-        /// every read of proTicket logs in again.
+        /// True when less than maxDelta remains before ticketExpiration. Without a delta, a ticket
+        /// counts as expired once its lifetime of 30 minutes has passed, and proTicket logs in again.
         /// </summary>
         private bool TicketExpired(String _ticket, TimeSpan maxDelta)
         {
